@@ -300,32 +300,4 @@ namespace AdHocQ {
 
     #endregion Buttons
   }
-
-  public sealed class UserControlAskAliasesHelper {
-    private UserControlAskAliasesHelper() { }
-
-    /// <summary>
-    /// Returns an empty string when every alias is legal and unique, otherwise the first problem
-    /// found. Legality is checked for all values before uniqueness.
-    /// </summary>
-    public static string ValidateAliases(Dictionary<QualifiedColumn, string> columnAliases) {
-      // Check for legality
-      foreach (string kv in columnAliases.Values) {
-        if (!SqlStrings.IsLegalColumnIdentifier(kv)) {
-          return "Alias must be a legal column name: " + kv;
-        }
-      }
-
-      // Check for unique
-      Dictionary<string, string> usedAliases = new Dictionary<string, string>();
-      foreach (string kv in columnAliases.Values) {
-        if (usedAliases.ContainsKey(kv)) {
-          return "Column name is used multiple times";
-        }
-        usedAliases.Add(kv, kv);
-      }
-
-      return string.Empty;
-    }
-  }
 }

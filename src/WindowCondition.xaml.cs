@@ -112,7 +112,7 @@ namespace AdHocQ
             // Hidden keeps the quote labels' width, so the value box does not shift between string
             // and non-string columns.
             Visibility quoteVisibility = Visibility.Hidden;
-            if (columnType == ColumnType.String)
+            if (columnType == ColumnType.Character)
                 quoteVisibility = Visibility.Visible;
 
             string comparisonOperator = (string)ComboBoxOperator.SelectedItem;

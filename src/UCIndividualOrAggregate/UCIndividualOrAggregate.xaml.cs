@@ -74,7 +74,7 @@ namespace AdHocQ.UCIndividualOrAggregate
             RadioButtonIndividual.GroupName += column;
 
             // Hides aggregates that don't suit the column type. Boolean keeps only the two counts,
-            // Other loses Average and Sum, and DateTime loses Sum.
+            // Character loses Average and Sum, and DateTime loses Sum.
             switch (columnType)
             {
                 case ColumnType.Boolean:
@@ -83,7 +83,7 @@ namespace AdHocQ.UCIndividualOrAggregate
                     CheckBoxMaximum.Visibility = Visibility.Collapsed;
                     CheckBoxSum.Visibility = Visibility.Collapsed;
                     break;
-                case ColumnType.Other:
+                case ColumnType.Character:
                     CheckBoxAverage.Visibility = Visibility.Collapsed;
                     CheckBoxSum.Visibility = Visibility.Collapsed;
                     break;
