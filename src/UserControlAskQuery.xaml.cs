@@ -169,7 +169,7 @@ namespace AdHocQ
                     BorderQueryFeedback.Style = (System.Windows.Style)System.Windows.Application.Current.Resources["Border_Feedback_Unknown"];
                     TextBlockQueryFeedback.Text = Query.ValidateSql(TextBoxSQL.Text);
                     ButtonLoad.IsEnabled = false;
-                    ButtonNext.IsEnabled = true;
+                    ButtonNext.IsEnabled = false;
                     myIsQueryOkay = false;
                 }
                 else
