@@ -1,0 +1,74 @@
+using System.Linq;
+using Xunit;
+using static AdHocQ.Tests.CustomerOrders;
+
+namespace AdHocQ.Tests
+{
+    /// <summary>
+    /// Pages 1 and 9 against the MariaDB server that run-tests.sh starts, through unixODBC.
+    /// </summary>
+    public class DatabaseTests
+    {
+        [Fact]
+        public void ConnectTestsTheDsnAndStoresItWithoutThePassword()
+        {
+            Assert.Equal("Connection okay.", TestDatabase.Connection(TestDatabase.Password).TestConnection());
+            Assert.StartsWith("Error: ", TestDatabase.Connection("wrong" + TestDatabase.Password).TestConnection());
+            Assert.Contains(TestDatabase.Dsn, Connection.OdbcDataSourceNames());
+
+            string storable = TestDatabase.Connection(TestDatabase.Password).StorableConnectionString();
+            ParseConnectionStringResults parsed = Connection.ParseStorableConnectionString(storable);
+            Assert.Equal("ODBC", parsed.ConnectionType);
+            Assert.Equal("MySQL", parsed.DatabaseType);
+            Assert.Equal(TestDatabase.Dsn, parsed.DataSource);
+            Assert.Equal(TestDatabase.UserName, parsed.UserName);
+            Assert.DoesNotContain(TestDatabase.Password, storable);
+        }
+
+        [Fact]
+        public void ResultsShowAJoinedQueryPageByPage()
+        {
+            Query query = Tables();
+            Select(query, Expression(Name), Expression(City), Expression(Joined), Expression(Amount));
+            Order(query, new OrderPart(Expression(OrderId), true));
+
+            TestDatabase.Results results = TestDatabase.Read(query.Sql(TestDatabase.Connection(TestDatabase.Password)),
+                                                             query.SelectedExpressions, 2, 2, 2);
+
+            Assert.Equal("", results.ErrorMessage);
+            Assert.Equal(new[] { "<row>", "name", "city", "joined", "amount" }, results.ColumnNames);
+            Assert.Equal(new[] { "1", "Ada", "London", "15-Jan-2020 09:30:00", "100" }, results.Pages[0][0]);
+            Assert.Equal(new[] { "2", "Ada", "London", "15-Jan-2020 09:30:00", "50" }, results.Pages[0][1]);
+            Assert.Equal(new[] { "3", "Bob", "<null>", "01-Jun-2021 14:05:09", "70" }, results.Pages[1][0]);
+            Assert.Equal(new[] { "4", "Carla", "Paris, \"Left Bank\"", "30-Nov-2022 23:59:59", "30" }, results.Pages[1][1]);
+            Assert.Equal(2, results.Pages[1].Count);
+        }
+
+        [Fact]
+        public void ResultsSumOneTableAgainstAValueOfTheOtherThroughSubqueries()
+        {
+            Query query = Tables();
+            Select(query, Expression(Name), Expression(Amount, ExpressionType.Sum));
+            Order(query, new OrderPart(Expression(Name), true));
+            string sql = query.Sql(TestDatabase.Connection(TestDatabase.Password));
+            Assert.Contains("LEFT OUTER JOIN", sql.Substring(sql.IndexOf(") na", System.StringComparison.Ordinal)));
+
+            TestDatabase.Results results = TestDatabase.Read(sql, query.SelectedExpressions, 10, 4);
+
+            Assert.Equal("", results.ErrorMessage);
+            Assert.Equal(new[] { "<row>", "name", "Sum (amount)" }, results.ColumnNames);
+            Assert.Equal(new[] { "Ada 150", "Bob 70", "Carla 30", "Dan 25" },
+                         results.Pages[0].Select(row => row[1] + " " + row[2]));
+        }
+
+        [Fact]
+        public void ResultsReportAMissingTableWithNoRows()
+        {
+            TestDatabase.Results results = TestDatabase.Read(new Query("select * from no_such_table").Sql(null),
+                                                             new Query().SelectedExpressions, 10, 1);
+
+            Assert.NotEqual("", results.ErrorMessage);
+            Assert.Empty(results.Pages[0]);
+        }
+    }
+}
