@@ -458,6 +458,10 @@ namespace AdHocQ
 
 		public void ResetColumnTypes(Dictionary<QualifiedColumn, ColumnType> columnsToTypes)
 		{
+			if (myIsDirect)
+			{
+				return;
+			}
 			if (myKind == ConditionKind.Single)
 			{
 				if (columnsToTypes.ContainsKey(myColumn))
