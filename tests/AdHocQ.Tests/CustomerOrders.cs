@@ -20,6 +20,16 @@ namespace AdHocQ.Tests
         public static readonly QualifiedColumn Note = new QualifiedColumn("o", "note");
 
         /// <summary>
+        /// A connection to a MySQL database, which is all that Query.Sql reads of it.
+        /// </summary>
+        public static Connection MySql()
+        {
+            Connection connection = new Connection();
+            connection.DatabaseType = "MySQL";
+            return connection;
+        }
+
+        /// <summary>
         /// Pages 3 and 4: customers c joined to orders o on the customer id, every column typed and
         /// aliased by its bare name (the ids as cust_id and order_id).
         /// </summary>

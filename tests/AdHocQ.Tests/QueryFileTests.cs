@@ -9,13 +9,6 @@ namespace AdHocQ.Tests
     /// </summary>
     public class QueryFileTests
     {
-        private static Connection MySql()
-        {
-            Connection connection = new Connection();
-            connection.DatabaseType = "MySQL";
-            return connection;
-        }
-
         private static Query SaveAndLoad(Query query)
         {
             return new Query(QueryDto.Deserialize(QueryDto.Serialize(query.Dto())));

@@ -13,13 +13,6 @@ namespace AdHocQ.Tests
     {
         private const string From = "\nFROM (customers c) INNER JOIN orders o ON c.id = o.customer_id\n";
 
-        private static Connection MySql()
-        {
-            Connection connection = new Connection();
-            connection.DatabaseType = "MySQL";
-            return connection;
-        }
-
         private static ReadOnlyCollection<SelectExpression> Expressions(params SelectExpression[] expressions)
         {
             return new ReadOnlyCollection<SelectExpression>(expressions);
