@@ -36,8 +36,7 @@ namespace AdHocQ.Tests
         [Fact]
         public void JoinsAreBracketedExceptOnSqlServerCompact()
         {
-            Connection connection = new Connection();
-            connection.DatabaseType = "MySQL";
+            Connection connection = MySql();
             Assert.Equal("(customers c)", connection.BracketedJoin("customers c"));
             connection.DatabaseType = "SQL Server Compact Edition";
             Assert.Equal("customers c", connection.BracketedJoin("customers c"));
