@@ -633,7 +633,7 @@ namespace AdHocQ
                     // invalidate joins other than the one edited.
                     bool isInError = (!string.IsNullOrEmpty(this.CheckTableJoin(utj.Id,
                         utj.SelectedTable.SchemaTable, utj.SelectedTable.TableAlias,
-                        utj.SelectedTable.Column1Qualification, isTop)));
+                        utj.SelectedTable.Column1Qualification ?? string.Empty, isTop)));
                     if (isInError)
                     {
                         someErrors = true;

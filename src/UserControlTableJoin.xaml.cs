@@ -144,7 +144,7 @@ namespace AdHocQ
         /// </summary>
         private void ButtonEdit_Click(object sender, RoutedEventArgs e)
         {
-            WindowTableJoin windowTableJoin = new WindowTableJoin(myId, myIsTop, mySelectedTable.SchemaTable, mySelectedTable.TableAlias, mySelectedTable.Column1, mySelectedTable.Column1SideIsMatched, mySelectedTable.Column2, mySelectedTable.Column2SideIsMatched, TheConnection, myCheckTableJoinDelegate, myLhsSelectedTablesDelegate);
+            WindowTableJoin windowTableJoin = new WindowTableJoin(myId, myIsTop, mySelectedTable.SchemaTable, mySelectedTable.TableAlias, mySelectedTable.Column1 ?? new QualifiedColumn(), mySelectedTable.Column1SideIsMatched, mySelectedTable.Column2 ?? new QualifiedColumn(), mySelectedTable.Column2SideIsMatched, TheConnection, myCheckTableJoinDelegate, myLhsSelectedTablesDelegate);
             windowTableJoin.Owner = TheWindow;
             windowTableJoin.ShowDialog();
             if (windowTableJoin.DialogResult == false)
