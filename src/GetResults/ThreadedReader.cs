@@ -278,6 +278,11 @@ namespace AdHocQ.GetResults
                     // there must be at least one for each result column.
                     if (mySelectionItemsCollection.Count > 0)
                         columnName = mySelectionItemsCollection[r].ToString();
+                    // A repeated name, for example "id" from two joined tables, becomes "id_2".
+                    string uniqueName = columnName;
+                    for (int n = 2; taTable.Columns.Contains(uniqueName); n++)
+                        uniqueName = columnName + "_" + n;
+                    columnName = uniqueName;
                     DataColumn dataColumn = new DataColumn(columnName, (Type)row["DataType"]);
                     taTable.Columns.Add(dataColumn);
                 }

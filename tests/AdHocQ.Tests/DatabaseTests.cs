@@ -62,6 +62,19 @@ namespace AdHocQ.Tests
         }
 
         [Fact]
+        public void ResultsOfTypedSqlTellRepeatedColumnNamesApart()
+        {
+            TestDatabase.Results results = TestDatabase.Read(
+                new Query("select c.id, c.name, o.id from customers c join orders o on c.id = o.customer_id order by o.id").Sql(null),
+                new Query().SelectedExpressions, 10, 6);
+
+            Assert.Equal("", results.ErrorMessage);
+            Assert.Equal(new[] { "<row>", "id", "name", "id_2" }, results.ColumnNames);
+            Assert.Equal(new[] { "1 Ada 1", "1 Ada 2", "2 Bob 3", "3 Carla 4", "4 Dan 5", "4 Dan 6" },
+                         results.Pages[0].Select(row => row[1] + " " + row[2] + " " + row[3]));
+        }
+
+        [Fact]
         public void ResultsReportAMissingTableWithNoRows()
         {
             TestDatabase.Results results = TestDatabase.Read(new Query("select * from no_such_table").Sql(null),
