@@ -65,6 +65,7 @@ namespace AdHocQ
       // LastPage relies on the list never being empty.
       ComboBoxPage.SelectedItem = null; ComboBoxPage.Items.Clear(); ComboBoxPage.Items.Add(1);
       ButtonPageBack.IsEnabled = false; ButtonPageNext.IsEnabled = false;
+      ButtonCopy.IsEnabled = false; ButtonExportResults.IsEnabled = false; ComboBoxRows.IsEnabled = false; ComboBoxPage.IsEnabled = false;
       TextBoxQuery.Text = TheQuery.Sql(TheConnection);
       try
       {
