@@ -731,10 +731,13 @@ namespace AdHocQ
             {
                 if(onSql.Length > 0) onSql += " AND " ;
                 // Joins each aggregate subquery back on every non-aggregated value, e.g.
-                // na.Name=ag0.c_Name. The right side uses the alias DistinctExpressions built for
-                // the same expression.
-                onSql += outerExpressions[se].Sql() + "=" 
-                    + innerTableAlias + "." + distinctExpressions[se].Alias ;
+                // (na.Name=ag0.c_Name OR (na.Name IS NULL AND ag0.c_Name IS NULL)), so that a
+                // NULL value matches too. The right side uses the alias DistinctExpressions built
+                // for the same expression.
+                var outerSql = outerExpressions[se].Sql() ;
+                var innerSql = innerTableAlias + "." + distinctExpressions[se].Alias ;
+                onSql += "(" + outerSql + "=" + innerSql
+                    + " OR (" + outerSql + " IS NULL AND " + innerSql + " IS NULL))" ;
             }
             
             var returnValue = "\n  (" + innerSelect + ") " + innerTableAlias + " ON " + onSql ;

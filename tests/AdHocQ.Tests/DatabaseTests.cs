@@ -48,7 +48,7 @@ namespace AdHocQ.Tests
         public void ResultsSumOneTableAgainstAValueOfTheOtherThroughSubqueries()
         {
             Query query = Tables();
-            Select(query, Expression(Name), Expression(Amount, ExpressionType.Sum));
+            Select(query, Expression(Name), Expression(City), Expression(Amount, ExpressionType.Sum));
             Order(query, new OrderPart(Expression(Name), true));
             string sql = query.Sql(TestDatabase.Connection(TestDatabase.Password));
             Assert.Contains("LEFT OUTER JOIN", sql.Substring(sql.IndexOf(") na", System.StringComparison.Ordinal)));
@@ -56,9 +56,9 @@ namespace AdHocQ.Tests
             TestDatabase.Results results = TestDatabase.Read(sql, query.SelectedExpressions, 10, 4);
 
             Assert.Equal("", results.ErrorMessage);
-            Assert.Equal(new[] { "<row>", "name", "Sum (amount)" }, results.ColumnNames);
+            Assert.Equal(new[] { "<row>", "name", "city", "Sum (amount)" }, results.ColumnNames);
             Assert.Equal(new[] { "Ada 150", "Bob 70", "Carla 30", "Dan 25" },
-                         results.Pages[0].Select(row => row[1] + " " + row[2]));
+                         results.Pages[0].Select(row => row[1] + " " + row[3]));
         }
 
         [Fact]
