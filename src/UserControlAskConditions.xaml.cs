@@ -143,6 +143,7 @@ namespace AdHocQ
                 WindowCondition windowCondition = new WindowCondition();
                 windowCondition.Owner = TheWindow;
                 windowCondition.SetQuery(TheQuery);
+                windowCondition.SetDatabaseType(TheWindow.TheConnection.DatabaseType);
                 // For a single condition a dialog supplies it; cancelling leaves both model and
                 // tree unchanged.
                 windowCondition.ShowDialog();
