@@ -176,8 +176,8 @@ namespace AdHocQ
             else if (QueryCondition.IsOneArgOp(comparisonOperator)) {
                 string v1 = TextBoxValue1.Text;
                 if (columnType == ColumnType.DateTime) {
-                    // we already know the string can be parsed
-                    DateTime temp = DateTime.Parse(v1, System.Globalization.CultureInfo.InvariantCulture);
+                    // we already know the string can be parsed, in the culture that validation used
+                    DateTime temp = DateTime.Parse(v1, System.Globalization.CultureInfo.CurrentCulture);
                     // Dates are stored in one fixed invariant form, with the month as an English
                     // abbreviation and the seconds always written. For example, 14:07 becomes
                     // 14:07:00.
@@ -192,11 +192,11 @@ namespace AdHocQ
                 string v1 = TextBoxValue1.Text;
                 string v2 = TextBoxValue2.Text;
                 if (columnType == ColumnType.DateTime) {
-                    // we already know the string can be parsed
-                    DateTime temp = DateTime.Parse(v1, System.Globalization.CultureInfo.InvariantCulture);
+                    // we already know the string can be parsed, in the culture that validation used
+                    DateTime temp = DateTime.Parse(v1, System.Globalization.CultureInfo.CurrentCulture);
                     v1 = temp.ToString("dd-MMM-yyyy HH:mm:ss",
                         System.Globalization.CultureInfo.InvariantCulture);
-                    v2 = DateTime.Parse(v2, System.Globalization.CultureInfo.InvariantCulture).ToString("dd-MMM-yyyy HH:mm:ss",
+                    v2 = DateTime.Parse(v2, System.Globalization.CultureInfo.CurrentCulture).ToString("dd-MMM-yyyy HH:mm:ss",
                         System.Globalization.CultureInfo.InvariantCulture);
                 }
 
