@@ -116,6 +116,12 @@ namespace AdHocQ.GetResults
             {
                 myErrorMessage = ex.Message;
             }
+            catch (ArgumentException ex)
+            {
+                // A connection string that does not parse is refused by the connection's
+                // constructor.
+                myErrorMessage = ex.Message;
+            }
 
             // Never returns; the thread sleeps until interrupted, and each interrupt is one
             // request to fill the cache.

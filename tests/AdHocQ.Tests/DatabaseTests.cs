@@ -75,13 +75,20 @@ namespace AdHocQ.Tests
         }
 
         [Fact]
-        public void ResultsReportAMissingTableWithNoRows()
+        public void ResultsReportAMissingTableOrAnUnreadableConnectionStringWithNoRows()
         {
             TestDatabase.Results results = TestDatabase.Read(new Query("select * from no_such_table").Sql(null),
                                                              new Query().SelectedExpressions, 10, 1);
 
             Assert.NotEqual("", results.ErrorMessage);
             Assert.Empty(results.Pages[0]);
+
+            // A ';' in the password breaks the connection string apart.
+            TestDatabase.Results unreadable = TestDatabase.Read(TestDatabase.Connection("pass;word"), "select * from customers",
+                                                                new Query().SelectedExpressions, 10, 1);
+
+            Assert.StartsWith("Format of the initialization string", unreadable.ErrorMessage);
+            Assert.Empty(unreadable.Pages[0]);
         }
     }
 }

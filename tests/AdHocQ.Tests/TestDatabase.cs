@@ -45,7 +45,12 @@ namespace AdHocQ.Tests
         public static Results Read(string sql, ReadOnlyCollection<SelectExpression> selectExpressions,
                                    int pageSize, params int[] expectedRowsPerPage)
         {
-            Connection connection = Connection(Password);
+            return Read(Connection(Password), sql, selectExpressions, pageSize, expectedRowsPerPage);
+        }
+
+        public static Results Read(Connection connection, string sql, ReadOnlyCollection<SelectExpression> selectExpressions,
+                                   int pageSize, params int[] expectedRowsPerPage)
+        {
             Results results = new Results();
             using (ThreadedReader reader = new ThreadedReader(null, null, connection.ConnectionType, connection.ConnectionStringTruePassword(),
                                                               sql, selectExpressions, 0, pageSize))
