@@ -91,7 +91,7 @@ namespace AdHocQ
                     XmlSerializer serializer = new XmlSerializer(typeof(QueryDtoV1));
                     v1 = (QueryDtoV1)serializer.Deserialize(stringReader);
                 }
-                catch (XmlException ex)
+                catch (InvalidOperationException ex)
                 {
                     throw new XmlException("Could not parse query.\nHas it been modified in some way?  The detailed error is:\n" + ex.Message);
                 }
@@ -113,7 +113,7 @@ namespace AdHocQ
                     XmlSerializer serializer = new XmlSerializer(typeof(QueryDtoV2));
                     v2 = (QueryDtoV2)serializer.Deserialize(stringReader);
                 }
-                catch (XmlException ex)
+                catch (InvalidOperationException ex)
                 {
                     throw new XmlException("Could not parse query.\nHas it been modified in some way?  The detailed error is:\n" + ex.Message);
                 }
@@ -131,7 +131,7 @@ namespace AdHocQ
                     XmlSerializer serializer = new XmlSerializer(typeof(QueryDtoV3));
                     v3 = (QueryDtoV3)serializer.Deserialize(stringReader);
                 }
-                catch (XmlException ex)
+                catch (InvalidOperationException ex)
                 {
                     throw new XmlException("Could not parse query.\nHas it been modified in some way?  The detailed error is:\n" + ex.Message);
                 }
@@ -148,7 +148,7 @@ namespace AdHocQ
                     XmlSerializer serializer = new XmlSerializer(typeof(QueryDtoV4));
                     v4 = (QueryDtoV4)serializer.Deserialize(stringReader);
                 }
-                catch (XmlException ex)
+                catch (InvalidOperationException ex)
                 {
                     throw new XmlException("Could not parse query.\nHas it been modified in some way?  The detailed error is:\n" + ex.Message);
                 }

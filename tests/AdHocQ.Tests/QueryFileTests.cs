@@ -69,6 +69,8 @@ namespace AdHocQ.Tests
         [InlineData("<Report format=\"4\"/>", "The root element is not 'Query'")]
         [InlineData("<Query/>", "did not contain a 'format' attribute")]
         [InlineData("<Query format=\"9\"/>", "can not interpret query version 9")]
+        [InlineData("<Query format=\"4\"><columns><column><selectPosition>first</selectPosition></column></columns></Query>",
+                    "Has it been modified in some way?")]
         public void TextThatIsNoQueryFileIsRefusedWithItsReason(string text, string reason)
         {
             XmlException refused = Assert.Throws<XmlException>(() => QueryDto.Deserialize(text));
