@@ -305,6 +305,15 @@ namespace AdHocQ
                 myAmTryingNext = false;
                 return;
             }
+            catch(Exception ex) when(ex is ArgumentException || ex is NotSupportedException || ex is UnauthorizedAccessException)
+            {
+                // A location with characters a path can not hold, or a file the user may not read.
+                BorderQueryFeedback.Style = (System.Windows.Style)System.Windows.Application.Current.Resources["Border_Feedback_Bad"];
+                TextBlockQueryFeedback.Text = ex.Message;
+                myIsQueryOkay = false;
+                myAmTryingNext = false;
+                return;
+            }
 
             IQueryDto queryDto;
             try
