@@ -67,10 +67,21 @@ namespace AdHocQ
         private void ButtonOkay_Click(object sender, RoutedEventArgs e)
         {
             // Build uses the structured condition. Edit wraps the raw text as a direct condition.
+            // OK is shared by both tabs and left as the other tab's check may have set it, so the
+            // shown tab is checked again first.
             if (this.TabControl.SelectedIndex == BuildTabIndex) {
+                ValidateBuiltSQL();
+                if (!this.ButtonOkay.IsEnabled) {
+                    return;
+                }
                 myNewCondition = BuiltCondition();
             }
             else {
+                TextBoxSQL_TextChanged(this.TextBoxSQL, null);
+                // Empty text is no condition.
+                if (!this.ButtonOkay.IsEnabled || this.TextBoxSQL.Text.Length == 0) {
+                    return;
+                }
                 myNewCondition = new QueryCondition(this.TextBoxSQL.Text);
             }
 
@@ -288,14 +299,14 @@ namespace AdHocQ
         private void TextBoxSQL_TextChanged(object sender, TextChangedEventArgs e)
         {
             // Only whole tokens between the split characters match, ignoring case. "DROP" is
-            // caught, while "dropped" is not.
+            // caught, while "dropped" is not. A semicolon is always a token of its own.
             string[] badWords = new string[] { "grant", "delete", "insert", "drop", "do", "exec", "begin",
                 "end", "alter", "replace", "truncate", "update", "create", "rename", "merge",
                 "transaction", "commit", ";" };
-            char[] splitChars = new char[] { ' ', ',', '(', ')', '"', '\'', '-', '{', '}' };
+            char[] splitChars = new char[] { ' ', '\t', '\r', '\n', '\f', '\v', ',', '(', ')', '"', '\'', '-', '{', '}' };
 
             List<string> containedBadWords = new List<string>();
-            string[] words = TextBoxSQL.Text.Split(splitChars);
+            string[] words = TextBoxSQL.Text.Replace(";", " ; ").Split(splitChars);
             foreach (string word in words) {
                 if (badWords.Contains(word, StringComparer.OrdinalIgnoreCase)) {
                     // Each occurrence is listed in the case it was typed, so repeated words appear
