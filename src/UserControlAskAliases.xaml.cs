@@ -69,12 +69,23 @@ namespace AdHocQ {
       BorderColumnsFeedback.Style = (Style)App.Current.Resources["Border_Feedback_Unknown"];
       TextBlockColumnsFeedback.Text = "Obtaining columns...\n";
 
-      GetColumnTypes.FinishHandler finishDel = new GetColumnTypes.FinishHandler(FinishColumnTypes);
+      GetColumnTypes.StartHandler startDel = null;
+      IAsyncResult asyncResult = null;
+      // Only the latest Reload's lookup reaches FinishColumnTypes. A lookup that a later Reload
+      // replaced while it ran is ended here and its columns are dropped.
+      GetColumnTypes.FinishHandler finishDel = (columnsToTypes, exceptionMessage) => {
+        if (startDel == myStartDel) {
+          FinishColumnTypes(columnsToTypes, exceptionMessage);
+        }
+        else {
+          startDel.EndInvoke(asyncResult);
+        }
+      };
       AdHocQ.GetColumnTypes.DelegatedColumnTypes c = new GetColumnTypes.DelegatedColumnTypes(Dispatcher, finishDel, TheConnection);
-      myStartDel = c.Start;
+      myStartDel = startDel = c.Start;
       // The delegate and its IAsyncResult are kept so FinishColumnTypes can call EndInvoke on the
-      // same pair; a second Reload before the first finishes overwrites them.
-      myAsyncResult = myStartDel.BeginInvoke(TheQuery.TheSelectedTables, null, null);
+      // same pair.
+      myAsyncResult = asyncResult = myStartDel.BeginInvoke(TheQuery.TheSelectedTables, null, null);
     }
 
     /// <summary>

@@ -125,12 +125,26 @@ namespace AdHocQ
             this.TextBlockFeedback.Text = "Obtaining tables...\n";
 
             // Launch async dispatcher to reload tables in background.
-            GetSchemaTables.FinishHandler finishDel = new GetSchemaTables.FinishHandler(FinishSchemaTables);
+            GetSchemaTables.StartHandler startDel = null;
+            IAsyncResult asyncResult = null;
+            // Only the latest Reload's load reaches FinishSchemaTables. A load that a later Reload
+            // replaced while it ran is ended here and its tables are dropped.
+            GetSchemaTables.FinishHandler finishDel = (schemaTables, exceptionMessage) =>
+            {
+                if (startDel == this.myStartDel)
+                {
+                    this.FinishSchemaTables(schemaTables, exceptionMessage);
+                }
+                else
+                {
+                    startDel.EndInvoke(asyncResult);
+                }
+            };
             DelegatedSchemaTables delSchemaTables = new DelegatedSchemaTables(this.Dispatcher, finishDel, this.TheConnection);
-            this.myStartDel = new GetSchemaTables.StartHandler(delSchemaTables.Start);
+            this.myStartDel = startDel = new GetSchemaTables.StartHandler(delSchemaTables.Start);
             // Runs the table load on a thread-pool thread; the result comes back through the
             // dispatcher into FinishSchemaTables, which calls EndInvoke on this same async result.
-            this.myAsyncResult = this.myStartDel.BeginInvoke(null, null);
+            this.myAsyncResult = asyncResult = this.myStartDel.BeginInvoke(null, null);
         }
 
         /// <summary>
