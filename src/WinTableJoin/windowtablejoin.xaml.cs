@@ -22,6 +22,7 @@ namespace AdHocQ.WinTableJoin
 		private IAsyncResult myAsyncColumn2Result;
 		private Dictionary<QualifiedColumn, ColumnType> myColumn1sToTypes;
 		private Dictionary<QualifiedColumn, ColumnType> myColumn2sToTypes;
+		private String myColumn2sAlias;
 
 		public WindowTableJoin(Int32 id, Boolean isTop, SchemaTable schemaTable, String suggestedAlias,
 			QualifiedColumn suggestedColumn1, Boolean column1SideIsMatched, QualifiedColumn suggestedColumn2, Boolean column2SideIsMatched,
@@ -179,11 +180,17 @@ namespace AdHocQ.WinTableJoin
 			}
 			else
 			{
-				myColumn2sToTypes = columnsToTypes;
-
-				foreach (QualifiedColumn column in columnsToTypes.Keys)
+				// An alias edited while this lookup ran has already refilled the combo and the map
+				// in TextBoxAlias_TextChanged, so this result for the older alias is dropped.
+				if (TableAlias == myColumn2sAlias)
 				{
-					ComboBoxColumn2.Items.Add(column);
+					myColumn2sToTypes = columnsToTypes;
+
+					ComboBoxColumn2.Items.Clear();
+					foreach (QualifiedColumn column in columnsToTypes.Keys)
+					{
+						ComboBoxColumn2.Items.Add(column);
+					}
 				}
 
 				lock (mySuggestedColumn1)
@@ -217,6 +224,7 @@ namespace AdHocQ.WinTableJoin
 				myStartColumn2Del = new GetColumnTypes.StartHandler(stateObject2.Start);
 				// Uses the alias as it stands at load time; later edits to the alias are handled
 				// by TextBoxAlias_TextChanged.
+				myColumn2sAlias = TableAlias;
 				List<SelectedTable> rightHandSide = new List<SelectedTable> { new SelectedTable(mySchemaTable, TableAlias) };
 				myAsyncColumn2Result = myStartColumn2Del.BeginInvoke(rightHandSide.AsReadOnly(), null, null);
 			}
