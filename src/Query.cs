@@ -723,7 +723,11 @@ namespace AdHocQ
 		    innerSelect += CommaSeparatedList(outerPKs.AsReadOnly()) + ", " ;  
 		    innerSelect += CommaSeparatedListWithAliases(aggregatedExpressions.AsReadOnly()) ;
             innerSelect += "\n  FROM\n" + joinString ;
-            innerSelect += "\n  GROUP BY " + CommaSeparatedList(outerPKs.AsReadOnly()) ;
+            // A plain value of the aggregated table is grouped on as well, so the aggregates come
+            // per value, as a single grouped SELECT would give them.
+            var groupByExpressions = new List<SelectExpression>(outerPKs) ;
+            groupByExpressions.AddRange(aggregatedExpressions.Where(expression => expression.IsValue)) ;
+            innerSelect += "\n  GROUP BY " + CommaSeparatedList(groupByExpressions.AsReadOnly()) ;
             
             string onSql = string.Empty ;
             var outerExpressions = OuterNonAggregatedExpressions(nonAggregatedColumns) ;

@@ -59,6 +59,15 @@ namespace AdHocQ.Tests
             Assert.Equal(new[] { "<row>", "name", "city", "Sum (amount)" }, results.ColumnNames);
             Assert.Equal(new[] { "Ada 150", "Bob 70", "Carla 30", "Dan 25" },
                          results.Pages[0].Select(row => row[1] + " " + row[3]));
+
+            // A plain value of the summed table splits the sums by that value.
+            Select(query, Expression(Name), Expression(Note), Expression(Amount, ExpressionType.Sum));
+            TestDatabase.Results byNote = TestDatabase.Read(query.Sql(TestDatabase.Connection(TestDatabase.Password)),
+                                                            query.SelectedExpressions, 10, 6);
+
+            Assert.Equal("", byNote.ErrorMessage);
+            Assert.Equal(new[] { "Ada <null> 50", "Ada first 100", "Bob rush 70", "Carla <null> 30", "Dan <null> 5", "Dan gift 20" },
+                         byNote.Pages[0].Select(row => row[1] + " " + row[2] + " " + row[3]).OrderBy(row => row, System.StringComparer.Ordinal));
         }
 
         [Fact]
