@@ -312,12 +312,14 @@ namespace AdHocQ
                 foreach (string columnName in columnNames)
                 {
                     // WHERE 1=0 returns no rows, so the reader only supplies column metadata. The
-                    // command and reader are not disposed in this loop.
-                    OdbcCommand command = new OdbcCommand("SELECT " + columnName + " FROM " + Connection.SpaceQuotedSchemaTable(databaseType, schemaTable) + " WHERE 1=0", connection);
+                    // command and reader are disposed before the next column is probed.
+                    using (OdbcCommand command = new OdbcCommand("SELECT " + columnName + " FROM " + Connection.SpaceQuotedSchemaTable(databaseType, schemaTable) + " WHERE 1=0", connection))
                     try
                     {
-                        OdbcDataReader odbcDataReader = command.ExecuteReader(CommandBehavior.KeyInfo);
-                        dataTable = odbcDataReader.GetSchemaTable();
+                        using (OdbcDataReader odbcDataReader = command.ExecuteReader(CommandBehavior.KeyInfo))
+                        {
+                            dataTable = odbcDataReader.GetSchemaTable();
+                        }
                         foreach (DataRow row in dataTable.Rows)
                         {
                             // Index 3 is ColumnSize and index 5 is DataType in the reader's schema

@@ -362,14 +362,17 @@ namespace AdHocQ
                 // read when myDataTable is reused below.
                 foreach (string spaceQuotedColumnName in spaceQuotedColumnNames)
                 {
-                    OleDbCommand command = new OleDbCommand(
+                    // The command and reader are disposed before the next column is probed.
+                    using (OleDbCommand command = new OleDbCommand(
                         "SELECT " + spaceQuotedColumnName +
                         " FROM " + Connection.SpaceQuotedSchemaTable(databaseType,schemaTable) + 
-                        " WHERE 1=0", conn);
+                        " WHERE 1=0", conn))
                     try
                     {
-                        OleDbDataReader myOleDbDataReader = command.ExecuteReader(CommandBehavior.KeyInfo);
-                        myDataTable = myOleDbDataReader.GetSchemaTable();
+                        using (OleDbDataReader myOleDbDataReader = command.ExecuteReader(CommandBehavior.KeyInfo))
+                        {
+                            myDataTable = myOleDbDataReader.GetSchemaTable();
+                        }
                         foreach (DataRow myDataRow in myDataTable.Rows)
                         {
                             // Schema-table column 3 is tested for non-zero to mean Number, and
