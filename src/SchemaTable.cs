@@ -80,7 +80,8 @@ namespace AdHocQ
 
         public override Int32 GetHashCode() 
         {
-            return this.ToString().GetHashCode();
+            // Ignores case as Equals does, so equal tables share a hash.
+            return StringComparer.OrdinalIgnoreCase.GetHashCode(this.ToString());
         }
 
         public override String ToString() 

@@ -34,6 +34,13 @@ namespace AdHocQ.Tests
         }
 
         [Fact]
+        public void TablesThatDifferOnlyInCaseAreOneTable()
+        {
+            Assert.Equal(new SchemaTable("Sales", "Orders"), new SchemaTable("sales", "ORDERS"));
+            Assert.Contains(new SchemaTable("sales", "ORDERS"), new HashSet<SchemaTable> { new SchemaTable("Sales", "Orders") });
+        }
+
+        [Fact]
         public void JoinsAreBracketedExceptOnSqlServerCompact()
         {
             Connection connection = MySql();
