@@ -368,9 +368,10 @@ namespace AdHocQ
 
                     this.myCacheSchemaTableColumnTypes.Add(selectedTable.SchemaTable, bareColumns);
                 }
+
+                bareColumns = this.myCacheSchemaTableColumnTypes[selectedTable.SchemaTable];
             }
 
-            bareColumns = this.myCacheSchemaTableColumnTypes[selectedTable.SchemaTable];
             foreach (string column in bareColumns.Keys)
             {
                 // The alias is applied on every call rather than cached, so the same table can
