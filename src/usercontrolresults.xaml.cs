@@ -184,9 +184,9 @@ namespace AdHocQ
       {
         ComboBoxPage.Items.Add(this.LastPage() + 1);
       }
-      // Drop trailing pages that would start beyond the last row. For example, 95 rows changed
-      // from 10 to 100 per page removes pages until only page 1 is left, since (1 − 1) × 100 ≤ 95.
-      while ((this.LastPage() - 1) * rows > myThreadedReader.Cache.Tables[0].Rows.Count)
+      // Drop trailing pages that would start at or beyond the last row, but never page 1. For
+      // example, 100 rows changed from 10 to 100 per page leaves only page 1, since 1 × 100 ≥ 100.
+      while (this.LastPage() > 1 && (this.LastPage() - 1) * rows >= myThreadedReader.Cache.Tables[0].Rows.Count)
       {
         ComboBoxPage.Items.RemoveAt(this.LastPage() - 1);
       }
