@@ -302,7 +302,8 @@ namespace AdHocQ
 				{
 					return "enter a number.";
 				}
-				else if (!Double.TryParse(value, out d))
+				// The text goes into the SQL as it is, so only the invariant form, such as 1234.5, is taken.
+				else if (!Double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out d))
 				{
 					return "this is not a number.";
 				}
