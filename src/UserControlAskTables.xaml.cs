@@ -366,9 +366,9 @@ namespace AdHocQ
                 this.ListBox_SchemaTables.SelectedValue = initialSelected;
             }
             else if (this.TheQuery.TheSelectedTables.Count > 0
-                && this.ListBox_SchemaTables.Items.Contains(this.TheQuery.TheSelectedTables.Last()))
+                && this.ListBox_SchemaTables.Items.Contains(this.TheQuery.TheSelectedTables.Last().SchemaTable))
             {
-                this.ListBox_SchemaTables.SelectedValue = this.TheQuery.TheSelectedTables.Last();
+                this.ListBox_SchemaTables.SelectedValue = this.TheQuery.TheSelectedTables.Last().SchemaTable;
             }
             else
             {
