@@ -47,33 +47,33 @@ namespace AdHocQ
         {
             // Every comparison is exact and case-sensitive, so a type name that differs only in
             // case or spacing falls through to "No connection string".
-            if (databaseType == "MS Access (2000-2003)")
+            if (databaseType == Connection.MSAccess2000)
             {
                 // File-based types such as Access and Compact Edition get only a Dsn token, and
                 // the user name and password are dropped.
                 return MakeConnectionString(dataSourceName, null, null);
             }
-            else if (databaseType == "MS Access (2007)")
+            else if (databaseType == Connection.MSAccess2007)
             {
                 return MakeConnectionString(dataSourceName, null, null);
             }
-            else if (databaseType == "MySQL")
+            else if (databaseType == Connection.MySql)
             {
                 return MakeConnectionString(dataSourceName, userName, password);
             }
-            else if (databaseType == "Oracle")
+            else if (databaseType == Connection.Oracle)
             {
                 return MakeConnectionString(dataSourceName, userName, password);
             }
-            else if (databaseType == "SQL Server")
+            else if (databaseType == Connection.SqlServer)
             {
                 return MakeConnectionString(dataSourceName, userName, password);
             }
-            else if (databaseType == "SQL Server Compact Edition")
+            else if (databaseType == Connection.SqlServerCompact)
             {
                 return MakeConnectionString(dataSourceName, null, null);
             }
-            else if (databaseType == "SQL Server Express")
+            else if (databaseType == Connection.SqlServerExpress)
             {
                 return MakeConnectionString(dataSourceName, userName, password);
             }
@@ -130,7 +130,7 @@ namespace AdHocQ
             // The password is never stored, so it always comes back empty and must be asked for
             // again before connecting.
             string password = string.Empty;
-            return new ParseConnectionStringResults("ODBC", storableConnectionString, databaseType, dataSourceName, password, userName);
+            return new ParseConnectionStringResults(Connection.Odbc, storableConnectionString, databaseType, dataSourceName, password, userName);
         }
 
         /// <summary>
@@ -157,7 +157,7 @@ namespace AdHocQ
                     }
                 }
 
-                return "Connection okay.";
+                return Connection.ConnectionOk;
             }
             catch (Exception exception)
             {

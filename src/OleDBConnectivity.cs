@@ -54,7 +54,7 @@ namespace AdHocQ
                                                     string userName, 
                                                     string password)
         {
-            if (databaseType == "MS Access (2000-2003)")
+            if (databaseType == Connection.MSAccess2000)
             {
                 return MakeConnectionString(MSAccess2000Provider,
                                             dataSource,
@@ -64,7 +64,7 @@ namespace AdHocQ
                                             null,
                                             null);
             }
-            if (databaseType == "MS Access (2007)")
+            if (databaseType == Connection.MSAccess2007)
             {
                 return MakeConnectionString(MSAccess2007Provider,
                                             dataSource,
@@ -74,7 +74,7 @@ namespace AdHocQ
                                             null,
                                             null);
             }
-            if (databaseType == "MySQL")
+            if (databaseType == Connection.MySql)
             {
                 return MakeConnectionString(MySqlProvider,
                                             dataSource,
@@ -84,7 +84,7 @@ namespace AdHocQ
                                             userName,
                                             password);
             }
-            if (databaseType == "Oracle")
+            if (databaseType == Connection.Oracle)
             {
                 // With no user name, Oracle is given OSAuthent=1 in place of a user id and
                 // password.
@@ -92,7 +92,7 @@ namespace AdHocQ
                     MakeConnectionString(OracleProvider, dataSource, null, "1", null, null, null) :
                     MakeConnectionString(OracleProvider, dataSource, null, null, null, userName, password);
             }
-            if (databaseType == "SQL Server")
+            if (databaseType == Connection.SqlServer)
             {
                 // An empty user name selects integrated security (SSPI) and leaves out User Id and
                 // Password.
@@ -117,7 +117,7 @@ namespace AdHocQ
                                                 password);
                 }
             }
-            if (databaseType == "SQL Server Compact Edition")
+            if (databaseType == Connection.SqlServerCompact)
             {
                 return MakeConnectionString(SqlServerCompactProvider,
                                             dataSource,
@@ -127,7 +127,7 @@ namespace AdHocQ
                                             null,
                                             null);
             }
-            if (databaseType == "SQL Server Express")
+            if (databaseType == Connection.SqlServerExpress)
             {
                 if (String.IsNullOrEmpty(userName))
                 {
@@ -188,31 +188,31 @@ namespace AdHocQ
                         // check on Data Source reads the type found so far.
                         if (providerIndexed == MSAccess2000Provider)
                         {
-                            databaseType = "MS Access (2000-2003)";
+                            databaseType = Connection.MSAccess2000;
                         }
                         else if (providerIndexed == MSAccess2007Provider)
                         {
-                            databaseType = "MS Access (2007)";
+                            databaseType = Connection.MSAccess2007;
                         }
                         else if (providerIndexed == MySqlProvider)
                         {
-                            databaseType = "MySQL";
+                            databaseType = Connection.MySql;
                         }
                         else if (providerIndexed == OracleProvider)
                         {
-                            databaseType = "Oracle";
+                            databaseType = Connection.Oracle;
                         }
                         else if (providerIndexed == SqlServerProvider)
                         {
-                            databaseType = "SQL Server";
+                            databaseType = Connection.SqlServer;
                         }
                         else if (providerIndexed == SqlServerCompactProvider)
                         {
-                            databaseType = "SQL Server Compact Edition";
+                            databaseType = Connection.SqlServerCompact;
                         }
                         else if (providerIndexed == SqlServerExpressProvider)
                         {
-                            databaseType = "SQL Server Express";
+                            databaseType = Connection.SqlServerExpress;
                         }
                     }
                 }
@@ -226,7 +226,7 @@ namespace AdHocQ
                         // Reverses the "\SQLEXPRESS" suffix that MakeConnectionString adds, e.g.
                         // "server1\SQLEXPRESS" reads back as "server1"; a name with two
                         // backslashes is kept whole.
-                        if (databaseType == "SQL Server Express")
+                        if (databaseType == Connection.SqlServerExpress)
                         {
                             string[] split3 = dataSource.Split(new string[] { "\\" },
                                                                StringSplitOptions.None);
@@ -257,7 +257,7 @@ namespace AdHocQ
                 }
             }
             // Password is never parsed, since the storable form does not carry it.
-            return new ParseConnectionStringResults("OLE DB", 
+            return new ParseConnectionStringResults(Connection.OleDB, 
                                                     storableConnectionString,
                                                     databaseType,
                                                     dataSource,
@@ -286,7 +286,7 @@ namespace AdHocQ
                         return "Error: " + ex.Message;
                     }
                 }
-                return "Connection okay.";
+                return Connection.ConnectionOk;
             }
             catch (Exception ex)
             {

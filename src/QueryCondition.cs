@@ -330,7 +330,7 @@ namespace AdHocQ
 				else if (!DateTime.TryParse(value, out dt))
 				{
 					return "this is not a datetime (e.g. " +
-						DateTime.Now.ToString("dd-MMM-yyyy HH:mm:ss", CultureInfo.CurrentCulture) + ").";
+						DateTime.Now.ToString(Constants.DateTimeFormat, CultureInfo.CurrentCulture) + ").";
 				}
 			}
 
@@ -658,7 +658,7 @@ namespace AdHocQ
 			}
 			if (myColumnType == ColumnType.DateTime)
 			{
-				if (databaseType == "MS Access (2000-2003)")
+				if (databaseType == Connection.MSAccess2000)
 				{
 					return "#" + value + "#";
 				}

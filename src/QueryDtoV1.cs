@@ -29,7 +29,7 @@ namespace AdHocQ
 		/// version of application and therefore the startup defaults, for instance of default the selectDistinct setting.
 		/// </summary>
 		[XmlAttribute("adhocq")]
-		public string AdHocQVersion = "4.0.6";
+		public string AdHocQVersion = Constants.Version;
 
 		/// <summary>
 		/// Query columns, defined in separate dto file.

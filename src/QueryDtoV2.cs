@@ -40,7 +40,7 @@ namespace AdHocQ
         /// Version of AdHocQ
         /// </summary>
         [XmlAttribute("adhocq")]
-        public string AdHocQVersion = "4.0.6";
+        public string AdHocQVersion = Constants.Version;
 
         /// <summary>
         /// Comment identifying source

@@ -48,7 +48,7 @@ namespace AdHocQ
         /// Version of AdHocQ
         /// </summary>
         [XmlAttribute("adhocq")]
-        public string AdHocQVersion = "4.0.6";
+        public string AdHocQVersion = Constants.Version;
 
         /// <summary>
         /// Comment identifying source
@@ -104,7 +104,7 @@ namespace AdHocQ
             }
 
             // columns could have no schema...
-            string dbType = "Oracle"; // oracle is the most liberal about spaces in names
+            string dbType = Connection.Oracle; // oracle is the most liberal about spaces in names
             if (firstColumn.Contains(' '))
             {
                 ParseSchemaTableColumnResults pstc = Connection.ParseSchemaTableColumn(dbType, firstColumn);
@@ -114,12 +114,12 @@ namespace AdHocQ
                     if (pstc.Schema[0] == '[')
                     {
                         // SQL Server quoted with brackets []
-                        dbType = "SQL Server";
+                        dbType = Connection.SqlServer;
                     }
                     else if (pstc.Schema[0] == '`')
                     {
                         // MySQL quoted with backtick ``
-                        dbType = "MySQL";
+                        dbType = Connection.MySql;
                     }
                 }
                 else if (pstc.TableName.Contains(' '))
@@ -128,12 +128,12 @@ namespace AdHocQ
                     if (pstc.TableName[0] == '[')
                     {
                         // SQL Server quoted with brackets []
-                        dbType = "SQL Server";
+                        dbType = Connection.SqlServer;
                     }
                     else if (pstc.TableName[0] == '`')
                     {
                         // MySQL quoted with backtick ``
-                        dbType = "MySQL";
+                        dbType = Connection.MySql;
                     }
                 }
                 else if (pstc.ColumnName.Contains(' '))
@@ -142,12 +142,12 @@ namespace AdHocQ
                     if (pstc.ColumnName[0] == '[')
                     {
                         // SQL Server quoted with brackets []
-                        dbType = "SQL Server";
+                        dbType = Connection.SqlServer;
                     }
                     else if (pstc.ColumnName[0] == '`')
                     {
                         // MySQL quoted with backtick ``
-                        dbType = "MySQL";
+                        dbType = Connection.MySql;
                     }
                 }
             }

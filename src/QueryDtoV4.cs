@@ -19,7 +19,7 @@ namespace AdHocQ
         public int OutputVersion = 4;
 
         [XmlAttribute("adhocq")]
-        public String AdHocQVersion = new Version(4, 0, 6).ToString();
+        public String AdHocQVersion = Constants.Version;
 
         [XmlElement("comment")]
         public String COMMENT = "Produced by AdHocQ, see http://adhocq.zendebex.com";

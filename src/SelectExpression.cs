@@ -162,12 +162,12 @@ namespace AdHocQ {
             }
 
             // SQL Server compact does not support ordering on aggregate functions, so it is banned.
-            if (databaseType == "SQL Server Compact Edition") {
+            if (databaseType == Connection.SqlServerCompact) {
                 return false;
             }
 
             // MySQL does not support ordering on aggregate functions, so it is banned.
-            if (databaseType == "MySQL") {
+            if (databaseType == Connection.MySql) {
                 return false;
             }
 

@@ -87,8 +87,8 @@ namespace AdHocQ
                 ComboBoxPreviousConnections.SelectedIndex = 0;
                 // Default to an EgDatabase1.sdf for convenience.
                 // It's going to be in the user's Project directory.
-                const string defaultConnectionType = "OLE DB";
-                const string defaultDatabaseType = "SQL Server Compact Edition";
+                const string defaultConnectionType = Connection.OleDB;
+                const string defaultDatabaseType = Connection.SqlServerCompact;
                 const string defaultDataSource = @"C:\Users\JalleNex\Documents\Visual Studio 2010\Projects\AdHocQWPF\AdHocQWPF\EgDatabase1.sdf";
                 // Used only when the file exists; otherwise the first connection and database
                 // types are chosen.
@@ -139,7 +139,7 @@ namespace AdHocQ
             TextBlockTestConnection.Text += result;
             // Success is detected only by this exact text; any other result string counts as a
             // failure.
-            if (result == "Connection okay.")
+            if (result == Connection.ConnectionOk)
             {
                 // Only connections that passed a test are added to the previous-connections list.
                 UpdatePreviousConnections(TheConnection.StorableConnectionString());
@@ -269,7 +269,7 @@ namespace AdHocQ
                 connectionType = "unknown";
             if (databaseType == null)
                 databaseType = "unknown";
-            if (connectionType.Equals("ODBC"))
+            if (connectionType.Equals(Connection.Odbc))
             {
                 LabelDSN.Visibility = Visibility.Visible;
                 ComboBoxDSN.Visibility = Visibility.Visible;
@@ -277,7 +277,7 @@ namespace AdHocQ
                 TextBoxDataSource.Visibility = Visibility.Hidden;
                 ButtonDataSource.Visibility = Visibility.Hidden;
             }
-            else if (connectionType.Equals("OLE DB"))
+            else if (connectionType.Equals(Connection.OleDB))
             {
                 LabelDSN.Visibility = Visibility.Hidden;
                 ComboBoxDSN.Visibility = Visibility.Hidden;
@@ -286,13 +286,13 @@ namespace AdHocQ
             }
             // File-based databases need only a filename, so catalog and credential fields are
             // hidden.
-            if (databaseType.Equals("MS Access (2000-2003)") ||
-                databaseType.Equals("MS Access (2007)") ||
-                databaseType.Equals("SQL Server Compact Edition"))
+            if (databaseType.Equals(Connection.MSAccess2000) ||
+                databaseType.Equals(Connection.MSAccess2007) ||
+                databaseType.Equals(Connection.SqlServerCompact))
             {
                 // The data-source label and browse button change only for OLE DB; under ODBC they
                 // stay hidden in favour of the DSN list.
-                if (connectionType.Equals("OLE DB"))
+                if (connectionType.Equals(Connection.OleDB))
                 {
                     LabelDataSource.Content = "Data _source (filename):";
                     ButtonDataSource.Visibility = Visibility.Visible;
@@ -304,10 +304,10 @@ namespace AdHocQ
                 LabelPassword.Visibility = Visibility.Hidden;
                 PasswordBox.Visibility = Visibility.Hidden;
             }
-            else if (databaseType.Equals("MySQL") ||
-                    databaseType.Equals("Oracle"))
+            else if (databaseType.Equals(Connection.MySql) ||
+                    databaseType.Equals(Connection.Oracle))
             {
-                if (connectionType.Equals("OLE DB"))
+                if (connectionType.Equals(Connection.OleDB))
                 {
                     LabelDataSource.Content = "Data _source (database):";
                     ButtonDataSource.Visibility = Visibility.Hidden;
@@ -321,7 +321,7 @@ namespace AdHocQ
             }
             else
             {
-                if (connectionType.Equals("OLE DB"))
+                if (connectionType.Equals(Connection.OleDB))
                 {
                     LabelDataSource.Content = "Data _source (server name):";
                     ButtonDataSource.Visibility = Visibility.Hidden;
@@ -350,13 +350,13 @@ namespace AdHocQ
         {
             OpenFileDialog dlg = new OpenFileDialog();
             string databaseType = (string)ComboBoxDatabaseType.SelectedValue;
-            if (databaseType == "MS Access (2007)")
+            if (databaseType == Connection.MSAccess2007)
             {
                 dlg.Title = "MS Access 2007 Database";
                 dlg.DefaultExt = "accdb";
                 dlg.Filter = "Access Database (*.accdb)|*.accdb|Access Database (*.mdb)|*.mdb";
             }
-            else if (databaseType == "SQL Server Compact Edition")
+            else if (databaseType == Connection.SqlServerCompact)
             {
                 dlg.Title = "SQLServer Compact Edition Database";
                 dlg.DefaultExt = "sdf";
@@ -418,7 +418,7 @@ namespace AdHocQ
             TheConnection.DatabaseType = (string)ComboBoxDatabaseType.SelectedValue;
             // OLE DB uses the typed data source, and ODBC uses the chosen DSN name as the data
             // source.
-            if (TheConnection.ConnectionType.Equals("OLE DB"))
+            if (TheConnection.ConnectionType.Equals(Connection.OleDB))
             {
                 TheConnection.DataSource = TextBoxDataSource.Text;
             }

@@ -43,7 +43,7 @@ namespace AdHocQ
 
             System.Net.WebClient client = new System.Net.WebClient();
             client.DownloadStringCompleted += this.DownloadCompleted;
-            client.DownloadStringAsync(UserControlVersionInfoHelper.VersionCheckUri("4.0.6"));
+            client.DownloadStringAsync(UserControlVersionInfoHelper.VersionCheckUri(Constants.Version));
         }
 
         /// <summary>

@@ -192,7 +192,7 @@ namespace AdHocQ
                     // Dates are stored in one fixed invariant form, with the month as an English
                     // abbreviation and the seconds always written. For example, 14:07 becomes
                     // 14:07:00.
-                    v1 = temp.ToString("dd-MMM-yyyy HH:mm:ss",
+                    v1 = temp.ToString(Constants.DateTimeFormat,
                         System.Globalization.CultureInfo.InvariantCulture);
                 }
 
@@ -205,9 +205,9 @@ namespace AdHocQ
                 if (columnType == ColumnType.DateTime) {
                     // we already know the string can be parsed, in the culture that validation used
                     DateTime temp = DateTime.Parse(v1, System.Globalization.CultureInfo.CurrentCulture);
-                    v1 = temp.ToString("dd-MMM-yyyy HH:mm:ss",
+                    v1 = temp.ToString(Constants.DateTimeFormat,
                         System.Globalization.CultureInfo.InvariantCulture);
-                    v2 = DateTime.Parse(v2, System.Globalization.CultureInfo.CurrentCulture).ToString("dd-MMM-yyyy HH:mm:ss",
+                    v2 = DateTime.Parse(v2, System.Globalization.CultureInfo.CurrentCulture).ToString(Constants.DateTimeFormat,
                         System.Globalization.CultureInfo.InvariantCulture);
                 }
 

@@ -64,7 +64,7 @@ namespace AdHocQ.GetResults
         {
             get
             {
-                if (myConnectionType == "OLE DB")
+                if (myConnectionType == Connection.OleDB)
                     return myOleDbReader.FieldCount;
                 return myOdbcReader.FieldCount;
             }
@@ -197,7 +197,7 @@ namespace AdHocQ.GetResults
                                 DateTime datetime = (DateTime)val;
                                 // Dates use a fixed invariant format so display does not depend on
                                 // the user's culture.
-                                sc.Add(datetime.ToString("dd-MMM-yyyy HH:mm:ss", CultureInfo.InvariantCulture));
+                                sc.Add(datetime.ToString(Constants.DateTimeFormat, CultureInfo.InvariantCulture));
                             }
                             else
                             {
@@ -242,7 +242,7 @@ namespace AdHocQ.GetResults
 
         void Connect()
         {
-            if (myConnectionType == "OLE DB")
+            if (myConnectionType == Connection.OleDB)
             {
                 myOleDbConnection = new OleDbConnection(myConnectionString);
                 myOleDbConnection.Open();
@@ -311,21 +311,21 @@ namespace AdHocQ.GetResults
 
         DataTable GetSchemaTable()
         {
-            if (myConnectionType == "OLE DB")
+            if (myConnectionType == Connection.OleDB)
                 return myOleDbReader.GetSchemaTable();
             return myOdbcReader.GetSchemaTable();
         }
 
         bool Read()
         {
-            if (myConnectionType == "OLE DB")
+            if (myConnectionType == Connection.OleDB)
                 return myOleDbReader.Read();
             return myOdbcReader.Read();
         }
 
         object GetValue(int i)
         {
-            if (myConnectionType == "OLE DB")
+            if (myConnectionType == Connection.OleDB)
                 return myOleDbReader.GetValue(i);
             return myOdbcReader.GetValue(i);
         }

@@ -53,11 +53,11 @@ namespace AdHocQ.SendResultsExport
             string error = string.Empty;
             try
             {
-                if (myConnectionType == "OLE DB")
+                if (myConnectionType == Connection.OleDB)
                 {
                     ExportOleDb();
                 }
-                else if (myConnectionType == "ODBC")
+                else if (myConnectionType == Connection.Odbc)
                 {
                     ExportOdbc();
                 }

@@ -96,17 +96,17 @@ namespace AdHocQ.UCIndividualOrAggregate
             // type names exactly, or nothing extra is hidden.
             switch (databaseType)
             {
-                case "SQL Server Compact Edition":
+                case Connection.SqlServerCompact:
                     CheckBoxCountDistinct.Visibility = Visibility.Collapsed;
                     if (columnType == ColumnType.DateTime)
                     {
                         CheckBoxAverage.Visibility = Visibility.Collapsed;
                     }
                     break;
-                case "MS Access (2000-2003)":
+                case Connection.MSAccess2000:
                     CheckBoxCountDistinct.Visibility = Visibility.Collapsed;
                     break;
-                case "MS Access (2007)":
+                case Connection.MSAccess2007:
                     CheckBoxCountDistinct.Visibility = Visibility.Collapsed;
                     break;
             }
