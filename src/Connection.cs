@@ -161,16 +161,16 @@ namespace AdHocQ
             return AdHocQ.Connection.SpaceQuote(databaseType, schemaTable.Schema) + "." + SpaceQuote(databaseType, schemaTable.Table);
         }
 
-        // return catalog, schema, table(column)
+        // return schema, table, column
         public static ParseSchemaTableColumnResults ParseSchemaTableColumn(string databaseType, string schemaTableColumn)
         {
-            string catalog = string.Empty;
             string schema = string.Empty;
             string table = string.Empty;
+            string column = string.Empty;
 
             if (schemaTableColumn == null)
             {
-                return new ParseSchemaTableColumnResults(catalog, schema, table);
+                return new ParseSchemaTableColumnResults(schema, table, column);
             }
 
             List<string> parts = new List<string>();
@@ -212,17 +212,17 @@ namespace AdHocQ
 
             if (parts.Count == 3)
             {
-                catalog = parts[0];
-                schema = parts[1];
-                table = parts[2];
-                return new ParseSchemaTableColumnResults(catalog, schema, table);
+                schema = parts[0];
+                table = parts[1];
+                column = parts[2];
+                return new ParseSchemaTableColumnResults(schema, table, column);
             }
             else if (parts.Count == 2)
             {
-                catalog = string.Empty;
-                schema = parts[0];
-                table = parts[1];
-                return new ParseSchemaTableColumnResults(catalog, schema, table);
+                schema = string.Empty;
+                table = parts[0];
+                column = parts[1];
+                return new ParseSchemaTableColumnResults(schema, table, column);
             }
             else
             {

@@ -127,10 +127,9 @@ namespace AdHocQ
                 }
             }
 
-            // The password is never stored, so it always comes back empty and must be asked for
-            // again before connecting.
-            string password = string.Empty;
-            return new ParseConnectionStringResults(Connection.Odbc, storableConnectionString, databaseType, dataSourceName, password, userName);
+            // An ODBC connection names no catalog, so it always comes back empty.
+            string catalog = string.Empty;
+            return new ParseConnectionStringResults(Connection.Odbc, storableConnectionString, databaseType, dataSourceName, catalog, userName);
         }
 
         /// <summary>
@@ -248,22 +247,22 @@ namespace AdHocQ
                 connection.Open();
 
                 DataTable dataTable = connection.GetSchema("Tables");
-                for (int Row = 0; Row < dataTable.Rows.Count; ++Row)
+                for (int row = 0; row < dataTable.Rows.Count; ++row)
                 {
                     // Columns 1 and 2 of the Tables and Views schema collections are the schema
                     // and the table name. A null schema becomes an empty string.
-                    string schema = dataTable.Rows[Row].ItemArray[1].ToString();
-                    string table = dataTable.Rows[Row].ItemArray[2].ToString();
+                    string schema = dataTable.Rows[row].ItemArray[1].ToString();
+                    string table = dataTable.Rows[row].ItemArray[2].ToString();
                     schemaTables.Add(new SchemaTable(schema, table));
                 }
 
                 // Views are appended after tables, so a name can appear twice if a provider lists
                 // it in both collections.
                 dataTable = connection.GetSchema("Views");
-                for (int Row = 0; Row < dataTable.Rows.Count; ++Row)
+                for (int row = 0; row < dataTable.Rows.Count; ++row)
                 {
-                    string schema = dataTable.Rows[Row].ItemArray[1].ToString();
-                    string table = dataTable.Rows[Row].ItemArray[2].ToString();
+                    string schema = dataTable.Rows[row].ItemArray[1].ToString();
+                    string table = dataTable.Rows[row].ItemArray[2].ToString();
                     schemaTables.Add(new SchemaTable(schema, table));
                 }
             }

@@ -171,88 +171,88 @@ namespace AdHocQ
 
             // e.g. "Provider=MySQLProv;Data Source=127.0.0.1;"
 
-            string[] split1 = storableConnectionString.Split(new char[] { ';' });
+            string[] connectionTokens = storableConnectionString.Split(new char[] { ';' });
             // Keys are matched case-insensitively, but provider values are compared exactly, so
             // "sqloledb" and "SQLOLEDB" stay distinct types.
-            for (int i = 0; i < split1.Length; i++)
+            for (int i = 0; i < connectionTokens.Length; i++)
             {
-                if (split1[i].StartsWith("Provider=", StringComparison.OrdinalIgnoreCase))
+                if (connectionTokens[i].StartsWith("Provider=", StringComparison.OrdinalIgnoreCase))
                 {
-                    string[] split2 = split1[i].Split(new char[] { '=' });
+                    string[] tokens = connectionTokens[i].Split(new char[] { '=' });
                     // A value holding its own '=' splits into more than two parts and is skipped,
                     // leaving that field at its default.
-                    if (split2.Length == 2)
+                    if (tokens.Length == 2)
                     {
-                        string providerIndexed = split2[1];
+                        string provider = tokens[1];
                         // Provider must come before Data Source in the string, because the Express
                         // check on Data Source reads the type found so far.
-                        if (providerIndexed == MSAccess2000Provider)
+                        if (provider == MSAccess2000Provider)
                         {
                             databaseType = Connection.MSAccess2000;
                         }
-                        else if (providerIndexed == MSAccess2007Provider)
+                        else if (provider == MSAccess2007Provider)
                         {
                             databaseType = Connection.MSAccess2007;
                         }
-                        else if (providerIndexed == MySqlProvider)
+                        else if (provider == MySqlProvider)
                         {
                             databaseType = Connection.MySql;
                         }
-                        else if (providerIndexed == OracleProvider)
+                        else if (provider == OracleProvider)
                         {
                             databaseType = Connection.Oracle;
                         }
-                        else if (providerIndexed == SqlServerProvider)
+                        else if (provider == SqlServerProvider)
                         {
                             databaseType = Connection.SqlServer;
                         }
-                        else if (providerIndexed == SqlServerCompactProvider)
+                        else if (provider == SqlServerCompactProvider)
                         {
                             databaseType = Connection.SqlServerCompact;
                         }
-                        else if (providerIndexed == SqlServerExpressProvider)
+                        else if (provider == SqlServerExpressProvider)
                         {
                             databaseType = Connection.SqlServerExpress;
                         }
                     }
                 }
 
-                if (split1[i].StartsWith("Data Source=", StringComparison.OrdinalIgnoreCase))
+                if (connectionTokens[i].StartsWith("Data Source=", StringComparison.OrdinalIgnoreCase))
                 {
-                    string[] split2 = split1[i].Split(new char[] { '=' });
-                    if (split2.Length == 2)
+                    string[] tokens = connectionTokens[i].Split(new char[] { '=' });
+                    if (tokens.Length == 2)
                     {
-                        dataSource = split2[1];
+                        dataSource = tokens[1];
                         // Reverses the "\SQLEXPRESS" suffix that MakeConnectionString adds, e.g.
                         // "server1\SQLEXPRESS" reads back as "server1"; a name with two
                         // backslashes is kept whole.
                         if (databaseType == Connection.SqlServerExpress)
                         {
-                            string[] split3 = dataSource.Split(new string[] { "\\" },
+                            string[] dataSourceParts = dataSource.Split(new string[] { "\\" },
                                                                StringSplitOptions.None);
-                            if (split3.Length == 2)
+                            if (dataSourceParts.Length == 2)
                             {
-                                dataSource = split3[0];
+                                dataSource = dataSourceParts[0];
                             }
                         }
                     }
                 }
 
-                if (split1[i].StartsWith("Initial Catalog=", StringComparison.OrdinalIgnoreCase))
+                if (connectionTokens[i].StartsWith("Initial Catalog=", StringComparison.OrdinalIgnoreCase))
                 {
-                    string[] split2 = split1[i].Split(new char[] { '=' });
-                    if (split2.Length == 2)
+                    string[] tokens = connectionTokens[i].Split(new char[] { '=' });
+                    if (tokens.Length == 2)
                     {
-                        catalog = split2[1];
+                        catalog = tokens[1];
                     }
                 }
 
-                if (split1[i].StartsWith("User Id=", StringComparison.OrdinalIgnoreCase))
+                if (connectionTokens[i].StartsWith("User Id=", StringComparison.OrdinalIgnoreCase))
                 {
-                    string[] split2 = split1[i].Split(new char[] { '=' });
-                    if (split2.Length == 2)
+                    string[] tokens = connectionTokens[i].Split(new char[] { '=' });
+                    if (tokens.Length == 2)
                     {
-                        userName = split2[1];
+                        userName = tokens[1];
                     }
                 }
             }
@@ -345,21 +345,21 @@ namespace AdHocQ
                 {
                     schema = null;
                 }
-                DataTable myDataTable;
-                myDataTable = conn.GetOleDbSchemaTable(
+                DataTable dataTable;
+                dataTable = conn.GetOleDbSchemaTable(
                     OleDbSchemaGuid.Columns,
                     new object[] { null, 
                                    schema, 
                                    schemaTable.Table, 
                                    null });
-                foreach (DataRow myDataRow in myDataTable.Rows)
+                foreach (DataRow row in dataTable.Rows)
                 {
-                    string columnName = myDataRow["COLUMN_NAME"].ToString();
+                    string columnName = row["COLUMN_NAME"].ToString();
                     columnName = Connection.SpaceQuote(databaseType, columnName);
                     spaceQuotedColumnNames.Add(columnName);
                 }
                 // Names are collected first, then probed, so the schema DataTable is no longer
-                // read when myDataTable is reused below.
+                // read when dataTable is reused below.
                 foreach (string spaceQuotedColumnName in spaceQuotedColumnNames)
                 {
                     // The command and reader are disposed before the next column is probed.
@@ -369,31 +369,31 @@ namespace AdHocQ
                         " WHERE 1=0", conn))
                     try
                     {
-                        using (OleDbDataReader myOleDbDataReader = command.ExecuteReader(CommandBehavior.KeyInfo))
+                        using (OleDbDataReader reader = command.ExecuteReader(CommandBehavior.KeyInfo))
                         {
-                            myDataTable = myOleDbDataReader.GetSchemaTable();
+                            dataTable = reader.GetSchemaTable();
                         }
-                        foreach (DataRow myDataRow in myDataTable.Rows)
+                        foreach (DataRow row in dataTable.Rows)
                         {
                             // Schema-table column 3 is tested for non-zero to mean Number, and
                             // column 5 holds the .NET type name; a String, Boolean or DateTime
                             // type overrides the Number guess.
-                            string dataRowDot3 = myDataRow[3].ToString();
-                            string dataRowDot5 = myDataRow[5].ToString();
+                            string columnSize = row[3].ToString();
+                            string dataType = row[5].ToString();
                             ColumnType columnType = ColumnType.Character;
-                            if (dataRowDot3 != "0")
+                            if (columnSize != "0")
                             {
                                 columnType = ColumnType.Number;
                             }
-                            if (dataRowDot5 == "System.String")
+                            if (dataType == "System.String")
                             {
                                 columnType = ColumnType.Character;
                             }
-                            else if (dataRowDot5 == "System.Boolean")
+                            else if (dataType == "System.Boolean")
                             {
                                 columnType = ColumnType.Boolean;
                             }
-                            else if (dataRowDot5 == "System.DateTime")
+                            else if (dataType == "System.DateTime")
                             {
                                 columnType = ColumnType.DateTime;
                             }

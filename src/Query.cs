@@ -355,12 +355,12 @@ namespace AdHocQ
  		
 		public IQueryDto Dto()
 		{
-		    var webSelectedTables = new List<SelectedTableDtoV1>() ;
+		    var selectedTableDtos = new List<SelectedTableDtoV1>() ;
 		    for(int i=0;i<TheSelectedTables.Count;i++)
 		    {
 		        SelectedTable selectedTable = TheSelectedTables[i] ;
 		        var useJoin = i>0 ;
-		        webSelectedTables.Add(
+		        selectedTableDtos.Add(
 		            new SelectedTableDtoV1(
 		                                   selectedTable.SchemaTable.Schema,
 		                                   selectedTable.SchemaTable.Table,
@@ -406,7 +406,7 @@ namespace AdHocQ
 		    }
 		    ConditionDtoV1 conditionDto = null ;
 		    if(Condition != null) conditionDto = Condition.Dto();
-		    return new QueryDtoV4(webSelectedTables.AsReadOnly(), 
+		    return new QueryDtoV4(selectedTableDtos.AsReadOnly(), 
 		                          SelectDistinct, 
 		                          columnDtos.AsReadOnly(), 
 		                          expressionDtos.AsReadOnly(), 
@@ -434,12 +434,12 @@ namespace AdHocQ
 			if(mySelectedExpressions.Count == 0) 
 			    throw new InvalidOperationException("No items columns specified") ;
 			
-			ReadOnlyCollection<string> myAggregatedTables = AggregatedTables() ;
-			ReadOnlyCollection<string> myNonAggregatedTables = NonAggregatedTables() ;
+			ReadOnlyCollection<string> aggregatedTables = AggregatedTables() ;
+			ReadOnlyCollection<string> nonAggregatedTables = NonAggregatedTables() ;
 			// Subqueries are used only when the select mixes tables that carry an aggregate with
 			// tables that carry none. For example, SUM of o.Amount with c.Name takes the subquery
 			// path, while SUM of o.Amount with o.Date stays a single grouped SELECT.
-			if(myAggregatedTables.Count==0 || myNonAggregatedTables.Count==0)
+			if(aggregatedTables.Count==0 || nonAggregatedTables.Count==0)
 			    return SqlForNoSqlTraps(connection) ;
 			else
 			    return SqlForSqlTraps(connection) ;
@@ -544,20 +544,20 @@ namespace AdHocQ
 		    var origToOuterExpressions = OuterNonAggregatedExpressions(nonAggregatedColumns) ;
 		    
 		    string fromAndLeftJoins = "FROM " + innerNonAggregatedSql ;
-		    var myAggregatedTables = AggregatedTables() ;
-		    for(int i=0;i<myAggregatedTables.Count;i++)
+		    var aggregatedTables = AggregatedTables() ;
+		    for(int i=0;i<aggregatedTables.Count;i++)
 		    {
 		        // Each aggregated table gets its own subquery alias, ag0, ag1 and so on, and its
 		        // inner distinct rows are named ag0d, ag1d and so on.
 		        var innerTableAlias = "ag" + i ;
-		        var aggregatedSelectExpressions = AggregatedColumns(myAggregatedTables[i]) ;
+		        var aggregatedSelectExpressions = AggregatedColumns(aggregatedTables[i]) ;
 		        var innerSql = InnerAggregatingSql(innerTableAlias, connection, nonAggregatedColumns, aggregatedSelectExpressions) ;
-		        var nonAggregatedOuterExpressions = OuterAggregatedExpressions(innerTableAlias, aggregatedSelectExpressions) ;
+		        var aggregatedOuterExpressions = OuterAggregatedExpressions(innerTableAlias, aggregatedSelectExpressions) ;
 		        // Together, NonAggregatedColumns and the per-table AggregatedColumns cover every
 		        // selected expression. OuterSelectSql looks each one up without a check and throws
 		        // KeyNotFoundException if one has no outer counterpart.
-		        foreach(var origExpression in nonAggregatedOuterExpressions.Keys)
-		            origToOuterExpressions.Add(origExpression, nonAggregatedOuterExpressions[origExpression]) ;
+		        foreach(var origExpression in aggregatedOuterExpressions.Keys)
+		            origToOuterExpressions.Add(origExpression, aggregatedOuterExpressions[origExpression]) ;
 		        
 		        fromAndLeftJoins += "\nLEFT OUTER JOIN " + innerSql;
 		    }

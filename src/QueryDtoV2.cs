@@ -77,8 +77,7 @@ namespace AdHocQ
         {
             // An empty string makes the V2 constructor treat the query as not direct, so the V1
             // columns and condition carry over.
-            string keepTempSchema = string.Empty;
-            return new QueryDtoV2(dtoV1.MyColumnDtos.AsReadOnly(), dtoV1.MyConditionDto, keepTempSchema);
+            return new QueryDtoV2(dtoV1.MyColumnDtos.AsReadOnly(), dtoV1.MyConditionDto, string.Empty);
         }
     }
 }

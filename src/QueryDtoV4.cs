@@ -80,7 +80,7 @@ namespace AdHocQ
             {
                 MySelectedTableDtos = null;
                 MyColumnDtos = null;
-                MySelectedTableDtos = null;
+                MySelectedExpressionDtos = null;
                 MyOrderedExpressionDtos = null;
                 MyConditionDto = null;
             }
