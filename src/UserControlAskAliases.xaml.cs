@@ -178,15 +178,14 @@ namespace AdHocQ {
         }
         this.Width = w;
         Point listTopLeft = DataGridAliases.TranslatePoint(new Point(0, 0), this);
-        // This holds the grid's top offset, not an X coordinate; it is 0 before layout, hence the
-        // fallback.
-        double listX = listTopLeft.Y;
-        if (listX == 0) {
-          listX = 260;                     // default
+        // The grid's top offset is 0 before layout, hence the fallback.
+        double listTop = listTopLeft.Y;
+        if (listTop == 0) {
+          listTop = 260;                     // default
         }
         // Example: height 700 with the grid at 260 leaves 700 - 260 - 180 = 260 pixels, never less
         // than 150.
-        double listHeight = height - listX - 180;            // What's left on the bottom
+        double listHeight = height - listTop - 180;            // What's left on the bottom
         if (listHeight < 150) {
           listHeight = 150;
         }

@@ -122,16 +122,16 @@ namespace AdHocQ
     {
       if (Visibility == Visibility.Visible)
       {
-        double min_width = width;
-        if (min_width < 700) { min_width = 700; }
-        this.Width = min_width;
-        Point p = this.ListViewResults.TranslatePoint(new Point(0, 0), this); double pos_y = p.Y;
+        double w = width;
+        if (w < 700) { w = 700; }
+        this.Width = w;
+        Point p = this.ListViewResults.TranslatePoint(new Point(0, 0), this); double listTop = p.Y;
         // Before layout the list reports position 0, so a fixed offset of 185 is used in its
         // place.
-        if (pos_y == 0) { pos_y = 185; }
+        if (listTop == 0) { listTop = 185; }
         // The list gets the remaining height less 115 for the controls below it, with a floor of
         // 150. For example, a height of 800 with the list at 185 gives 500.
-        double y = height - pos_y - 115;
+        double y = height - listTop - 115;
         if (y < 150) { y = 150; }
         this.ListViewResults.MaxHeight = y;
       }
@@ -235,20 +235,20 @@ namespace AdHocQ
           GridViewColumn column = new GridViewColumn();
           string borderThickness = "1,0,0,1";
           if (j == myThreadedReader.Cache.Tables[0].Columns.Count - 1) { borderThickness = "1,0,1,1"; }
-          string x = string.Empty;
-          x += "<DataTemplate xmlns=\"http://schemas.microsoft.com/winfx/2006/xaml/presentation\">";
+          string template = string.Empty;
+          template += "<DataTemplate xmlns=\"http://schemas.microsoft.com/winfx/2006/xaml/presentation\">";
           // The negative margin lets the border reach the edges of the cell padding, and the
           // TextBlock margin restores the spacing inside it.
-          x += "  <Border BorderBrush=\"#FFBBBBBB\" BorderThickness=\"" + borderThickness + @""" Margin=""-6,-2,-6,-2"">";
-          x += "    <TextBlock Margin=\"6,2,6,2\">";
-          x += "      <TextBlock.Text>";
+          template += "  <Border BorderBrush=\"#FFBBBBBB\" BorderThickness=\"" + borderThickness + @""" Margin=""-6,-2,-6,-2"">";
+          template += "    <TextBlock Margin=\"6,2,6,2\">";
+          template += "      <TextBlock.Text>";
           // Each row is a list of strings, so column j binds to index j.
-          x += "        <Binding Path=\"[" + j + "]\"></Binding>";
-          x += "      </TextBlock.Text>";
-          x += "    </TextBlock>";
-          x += "  </Border>";
-          x += "</DataTemplate>";
-          StringReader stringReader = new StringReader(x);
+          template += "        <Binding Path=\"[" + j + "]\"></Binding>";
+          template += "      </TextBlock.Text>";
+          template += "    </TextBlock>";
+          template += "  </Border>";
+          template += "</DataTemplate>";
+          StringReader stringReader = new StringReader(template);
           XmlReader xmlReader = XmlReader.Create(stringReader);
           DataTemplate dataTemplate = (DataTemplate)XamlReader.Load(xmlReader);
           column.CellTemplate = dataTemplate;
@@ -259,14 +259,13 @@ namespace AdHocQ
           gridView.Columns.Add(column);
         }
       }
-      Binding myBinding = new Binding(); myBinding.Source = page;
-      this.ListViewResults.SetBinding(ListView.ItemsSourceProperty, myBinding);
+      Binding binding = new Binding(); binding.Source = page;
+      this.ListViewResults.SetBinding(ListView.ItemsSourceProperty, binding);
     }
     private int LastPage()
     {
       // Page numbers run 1 to N in order, so the last item is the page count.
-      int i = (int)ComboBoxPage.Items[ComboBoxPage.Items.Count - 1];
-      return i;
+      return (int)ComboBoxPage.Items[ComboBoxPage.Items.Count - 1];
     }
     private void ButtonExportResults_Click(object sender, RoutedEventArgs e)
     {

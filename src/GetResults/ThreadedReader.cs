@@ -176,19 +176,19 @@ namespace AdHocQ.GetResults
             ObservableCollection<StringCollection> oc = new ObservableCollection<StringCollection>();
             if (myCache == null || myCache.Tables.Count == 0)
                 return (oc);
-            for (int taRow = RowStart; (taRow < myCache.Tables[0].DefaultView.Count) && (taRow < RowStart + PageSize); taRow++)
+            for (int row = RowStart; (row < myCache.Tables[0].DefaultView.Count) && (row < RowStart + PageSize); row++)
             {
                 StringCollection sc = new StringCollection();
                 for (int c = 0; c < myCache.Tables[0].Columns.Count; c++)
                 {
                     // A row value that is null is shown as "<null>".
-                    if (myCache.Tables[0].Rows[taRow].Field<object>(c) == null)
+                    if (myCache.Tables[0].Rows[row].Field<object>(c) == null)
                     {
                         sc.Add("<null>");
                     }
                     else
                     {
-                        object val = myCache.Tables[0].Rows[taRow].Field<object>(c);
+                        object val = myCache.Tables[0].Rows[row].Field<object>(c);
                         string typename = val.GetType().Name;
                         try
                         {
@@ -270,12 +270,12 @@ namespace AdHocQ.GetResults
             if (myCache.Tables.Count == 0)
             {
                 DataTable schemaTable = GetSchemaTable();
-                DataTable taTable = new DataTable();
-                taTable.Locale = System.Globalization.CultureInfo.InvariantCulture;
+                DataTable resultsTable = new DataTable();
+                resultsTable.Locale = System.Globalization.CultureInfo.InvariantCulture;
                 if (schemaTable == null)
                     throw (new InvalidOperationException("No results returned."));
                 // Column 0 holds a 1-based row number, so each data field i goes to column i + 1.
-                taTable.Columns.Add(new DataColumn("<row>"));
+                resultsTable.Columns.Add(new DataColumn("<row>"));
                 for (int r = 0; r < schemaTable.Rows.Count; r++)
                 {
                     DataRow row = schemaTable.Rows[r];
@@ -286,13 +286,13 @@ namespace AdHocQ.GetResults
                         columnName = mySelectionItemsCollection[r].ToString();
                     // A repeated name, for example "id" from two joined tables, becomes "id_2".
                     string uniqueName = columnName;
-                    for (int n = 2; taTable.Columns.Contains(uniqueName); n++)
+                    for (int n = 2; resultsTable.Columns.Contains(uniqueName); n++)
                         uniqueName = columnName + "_" + n;
                     columnName = uniqueName;
                     DataColumn dataColumn = new DataColumn(columnName, (Type)row["DataType"]);
-                    taTable.Columns.Add(dataColumn);
+                    resultsTable.Columns.Add(dataColumn);
                 }
-                myCache.Tables.Add(taTable);
+                myCache.Tables.Add(resultsTable);
             }
             // Reads until the cache holds more than RowStart + PageSize rows or the reader is
             // done; for example, RowStart 0 and PageSize 50 give up to 51 cached rows.
@@ -302,8 +302,7 @@ namespace AdHocQ.GetResults
                 dr[0] = myCache.Tables[0].DefaultView.Count + 1;
                 for (int i = 0; i < FieldCount; i++)
                 {
-                    object obj = GetValue(i);
-                    dr[i + 1] = obj;
+                    dr[i + 1] = GetValue(i);
                 }
                 myCache.Tables[0].Rows.Add(dr);
             }
