@@ -133,10 +133,10 @@ namespace AdHocQ
             {
                 throw new InvalidOperationException("Can not create node: " + node.LabelContent);
             }
-            QueryCondition c;
+            QueryCondition condition;
             if (node.NewKind == ConditionKind.And || node.NewKind == ConditionKind.Or)
             {
-                c = new QueryCondition(node.NewKind);
+                condition = new QueryCondition(node.NewKind);
             }
             else if (node.NewKind == ConditionKind.Single)
             {
@@ -151,7 +151,7 @@ namespace AdHocQ
                 {
                     return;
                 }
-                c = windowCondition.NewCondition;
+                condition = windowCondition.NewCondition;
             }
             else
             {
@@ -161,11 +161,11 @@ namespace AdHocQ
             QueryCondition parentCondition = parentNode.Condition;
             // The new condition is appended to the model's children while the tree node goes
             // before the placeholder; both end up after the existing children.
-            parentCondition.Children.Add(c);
+            parentCondition.Children.Add(condition);
             ConditionNodeModel.CreateHandler createNodeDelegate = CreateNode;
             ConditionNodeModel.EditHandler editNodeDelegate = EditNode;
             ConditionNodeModel.DeleteHandler deleteNodeDelegate = DeleteNode;
-            ConditionNodeModel.ConditionNode newNode = new ConditionNodeModel.ConditionNode(c, parentNode, TheWindow.TheConnection.DatabaseType, createNodeDelegate, editNodeDelegate, deleteNodeDelegate);
+            ConditionNodeModel.ConditionNode newNode = new ConditionNodeModel.ConditionNode(condition, parentNode, TheWindow.TheConnection.DatabaseType, createNodeDelegate, editNodeDelegate, deleteNodeDelegate);
             // The clicked node is a placeholder for creating a new child; the new node is inserted
             // at its index, so the placeholder moves down and stays last after the real children.
             int index = parentNode.ChildNodes.IndexOf(node);
@@ -260,16 +260,16 @@ namespace AdHocQ
             }
             else if (e.Key == Key.Delete)
             {
-                ConditionNodeModel.ConditionNode cond = (ConditionNodeModel.ConditionNode)TreeViewConditions.SelectedItem;
-                if (cond == null)
+                ConditionNodeModel.ConditionNode node = (ConditionNodeModel.ConditionNode)TreeViewConditions.SelectedItem;
+                if (node == null)
                 {
                     return;
                 }
-                if (!cond.IsDeletable)
+                if (!node.IsDeletable)
                 {
                     return;
                 }
-                DeleteNode(cond);
+                DeleteNode(node);
             }
         }
 
@@ -280,27 +280,27 @@ namespace AdHocQ
 
 		private void CreateOrEditCondition()
         {
-            ConditionNodeModel.ConditionNode cond = (ConditionNodeModel.ConditionNode)TreeViewConditions.SelectedItem;
-            if (cond == null)
+            ConditionNodeModel.ConditionNode node = (ConditionNodeModel.ConditionNode)TreeViewConditions.SelectedItem;
+            if (node == null)
             {
                 return;
             }
             // "All of" and "any of" nodes are not edited here; their children are added or changed
             // through their own placeholder nodes.
-            if (cond.Condition != null)
+            if (node.Condition != null)
             {
-                if (cond.Condition.TheKind == ConditionKind.And || cond.Condition.TheKind == ConditionKind.Or)
+                if (node.Condition.TheKind == ConditionKind.And || node.Condition.TheKind == ConditionKind.Or)
                 {
                     return;
                 }
             }    
-            if (cond.Condition != null && cond.Condition.TheKind == ConditionKind.Single)
+            if (node.Condition != null && node.Condition.TheKind == ConditionKind.Single)
             {
-                EditNode(cond);
+                EditNode(node);
             }
-            else if (cond.Condition == null)
+            else if (node.Condition == null)
             {
-                CreateNode(cond);
+                CreateNode(node);
             }
             else
             {

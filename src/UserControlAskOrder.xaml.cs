@@ -142,8 +142,8 @@ namespace AdHocQ
                 double calculatedMinimumWidth = 350.0;
                 if (StackPanelEditOrders.Children.Count > 0)
                 {
-                    UCOrderEdit.UserControlOrderEdit join = (UCOrderEdit.UserControlOrderEdit)StackPanelEditOrders.Children[0];
-                    calculatedMinimumWidth = join.MinWidth + 50.0;
+                    UCOrderEdit.UserControlOrderEdit orderEdit = (UCOrderEdit.UserControlOrderEdit)StackPanelEditOrders.Children[0];
+                    calculatedMinimumWidth = orderEdit.MinWidth + 50.0;
                 }
                 double realWidth = width;
                 if (realWidth < calculatedMinimumWidth)

@@ -17,7 +17,7 @@ namespace AdHocQ
         SendResultsExport.DelegatedExporter myExporter;
         SendResultsExport.StartHandler myStartDel;
         IAsyncResult myAsyncResult;
-        StreamWriter writer;
+        StreamWriter myWriter;
 
         public WindowResultsExport()
         {
@@ -47,15 +47,15 @@ namespace AdHocQ
             this.TextBlockSavingTo.Text = "Saving to: " + FileName;
             Stats(0, 0);
 
-            SendResultsExport.MiddleHandler m = new SendResultsExport.MiddleHandler(this.MiddleExport);
-            SendResultsExport.FinishHandler f = new SendResultsExport.FinishHandler(this.FinishExport);
+            SendResultsExport.MiddleHandler middleDel = new SendResultsExport.MiddleHandler(this.MiddleExport);
+            SendResultsExport.FinishHandler finishDel = new SendResultsExport.FinishHandler(this.FinishExport);
 
             // CreateText creates the file or overwrites an existing one. Any failure to open it is
             // thrown out of Loaded before the export starts.
-            FileInfo f_info = new FileInfo(this.FileName);
-            writer = f_info.CreateText();
-            myExporter = new SendResultsExport.DelegatedExporter(this.Dispatcher, m, f,
-                this.ConnectionType, this.ConnectionString, this.Sql, writer);
+            FileInfo fileInfo = new FileInfo(this.FileName);
+            myWriter = fileInfo.CreateText();
+            myExporter = new SendResultsExport.DelegatedExporter(this.Dispatcher, middleDel, finishDel,
+                this.ConnectionType, this.ConnectionString, this.Sql, myWriter);
             myStartDel = new SendResultsExport.StartHandler(this.myExporter.Start);
             // Delegate BeginInvoke runs Start on a thread-pool thread. The IAsyncResult is kept so
             // EndInvoke can be paired with it later.
@@ -71,7 +71,7 @@ namespace AdHocQ
         {
             // The file is closed before Open and Open Folder are enabled, so the file they open is
             // complete.
-            this.writer.Dispose();
+            this.myWriter.Dispose();
             Stats(rows, rate);
 
             CheckBoxSaveWhenComplete.IsEnabled = false;
@@ -121,7 +121,7 @@ namespace AdHocQ
             // Call EndInvoke() to allow for clean garbage collection.
             this.myStartDel.EndInvoke(this.myAsyncResult);
             // Be sure to close the file.
-            this.writer.Dispose();
+            this.myWriter.Dispose();
             // Close the window.
             this.Close();
         }

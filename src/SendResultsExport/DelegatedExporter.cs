@@ -22,8 +22,8 @@ namespace AdHocQ.SendResultsExport
         private string mySql;
         private TextWriter myTextWriter;
 
-        private DateTime start;
-        private DateTime lastUpdate;
+        private DateTime myStart;
+        private DateTime myLastUpdate;
         private int myRows;
         private int myRate;
 
@@ -200,8 +200,8 @@ namespace AdHocQ.SendResultsExport
         private void InitialiseStatistics()
         {
             myRows = 0;
-            start = DateTime.Now;
-            lastUpdate = start;
+            myStart = DateTime.Now;
+            myLastUpdate = myStart;
         }
 
         /// <summary>
@@ -216,9 +216,9 @@ namespace AdHocQ.SendResultsExport
             DateTime now = DateTime.Now;
 
             double elapsed;
-            double more;
+            double sinceLastUpdate;
 
-            TimeSpan diff = now.Subtract(start);
+            TimeSpan diff = now.Subtract(myStart);
             elapsed = diff.TotalSeconds;
             if (elapsed == 0)
             {
@@ -226,10 +226,10 @@ namespace AdHocQ.SendResultsExport
             }
             myRate = (int)(myRows / elapsed);
 
-            more = now.Subtract(lastUpdate).TotalSeconds;
-            if (more >= 0.1)
+            sinceLastUpdate = now.Subtract(myLastUpdate).TotalSeconds;
+            if (sinceLastUpdate >= 0.1)
             {
-                lastUpdate = now;
+                myLastUpdate = now;
                 myDispatcher.BeginInvoke(myMiddleDelegate, myRows, myRate);
             }
         }
