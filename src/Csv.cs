@@ -61,16 +61,16 @@ namespace AdHocQ
       }
 
       // Get whether to quote item, and, then quote it if necessary.
-      string wrote = item.ToString();
+      string text = item.ToString();
       // ToString is called on every non-null item, so a true Boolean writes True and an int 3
       // writes 3.
-      if (ShouldQuote(wrote))
+      if (ShouldQuote(text))
       {
-        wrote = Quote(wrote);
+        text = Quote(text);
       }
 
       // Write (possibly modified) string.
-      writer.Write(wrote);
+      writer.Write(text);
     }
 
     private static bool ShouldQuote(string s)

@@ -173,21 +173,19 @@ namespace AdHocQ
             short callResult = 0;
             try
             {
-                // Call results: 0 success, 1 success with info, 100 no data.
-                OdbcSqlAllocateHandleAnswer returnHandle = OdbcNativeMethods.OdbcSqlAllocateHandle(1, IntPtr.Zero);
+                OdbcSqlAllocateHandleAnswer returnHandle = OdbcNativeMethods.OdbcSqlAllocateHandle(OdbcNativeMethods.SqlHandleEnvironment, IntPtr.Zero);
                 callResult = returnHandle.CallResult;
                 environmentHandle = returnHandle.OutputHandle;
                 // On failure an empty list is returned; the finally block still frees any handle
                 // that was set.
-                if (callResult != 0 && callResult != 1)
+                if (callResult != OdbcNativeMethods.SqlSuccess && callResult != OdbcNativeMethods.SqlSuccessWithInfo)
                 {
                     List<string> empty = new List<string>();
                     return empty.AsReadOnly();
                 }
 
-                // ODBC version attribute set to ODBC 3.
-                callResult = OdbcNativeMethods.OdbcSqlSetEnvironmentAttribute(environmentHandle, 200, (IntPtr)3, 0);
-                if (callResult != 0 && callResult != 1)
+                callResult = OdbcNativeMethods.OdbcSqlSetEnvironmentAttribute(environmentHandle, OdbcNativeMethods.SqlAttributeOdbcVersion, (IntPtr)OdbcNativeMethods.SqlOVOdbc3, 0);
+                if (callResult != OdbcNativeMethods.SqlSuccess && callResult != OdbcNativeMethods.SqlSuccessWithInfo)
                 {
                     List<string> empty = new List<string>();
                     return empty.AsReadOnly();
@@ -195,27 +193,27 @@ namespace AdHocQ
 
                 short[] sqlDataSourceResult;
                 // A name or description longer than these buffers comes back truncated. The call
-                // still reports success-with-info (1), so the shortened name is added to the list.
-                System.Text.StringBuilder dataSourceName = new System.Text.StringBuilder(32);
+                // still reports SqlSuccessWithInfo, so the shortened name is added to the list.
+                System.Text.StringBuilder dataSourceName = new System.Text.StringBuilder(OdbcNativeMethods.MaxServerNameLength);
                 System.Text.StringBuilder description = new System.Text.StringBuilder(128);
                 List<string> dataSourceNames = new List<string>();
 
-                // Fetch first (2), then fetch next (1).
-                sqlDataSourceResult = OdbcNativeMethods.OdbcSqlDataSources(environmentHandle, 2, dataSourceName, (short)dataSourceName.Capacity, description, (short)description.Capacity);
+                // Fetch first, then fetch next.
+                sqlDataSourceResult = OdbcNativeMethods.OdbcSqlDataSources(environmentHandle, OdbcNativeMethods.SqlFetchFirst, dataSourceName, (short)dataSourceName.Capacity, description, (short)description.Capacity);
                 callResult = sqlDataSourceResult[0];
-                // A result of 100 means there are no data sources, which leaves the list empty.
+                // SqlNoData means there are no data sources, which leaves the list empty.
                 // Any other error returns the names collected so far.
-                if (callResult != 0 && callResult != 1 && callResult != 100)
+                if (callResult != OdbcNativeMethods.SqlSuccess && callResult != OdbcNativeMethods.SqlSuccessWithInfo && callResult != OdbcNativeMethods.SqlNoData)
                 {
                     return dataSourceNames.AsReadOnly();
                 }
 
-                while (callResult == 0 || callResult == 1)
+                while (callResult == OdbcNativeMethods.SqlSuccess || callResult == OdbcNativeMethods.SqlSuccessWithInfo)
                 {
                     dataSourceNames.Add(dataSourceName.ToString());
-                    sqlDataSourceResult = OdbcNativeMethods.OdbcSqlDataSources(environmentHandle, 1, dataSourceName, (short)dataSourceName.Capacity, description, (short)description.Capacity);
+                    sqlDataSourceResult = OdbcNativeMethods.OdbcSqlDataSources(environmentHandle, OdbcNativeMethods.SqlFetchNext, dataSourceName, (short)dataSourceName.Capacity, description, (short)description.Capacity);
                     callResult = sqlDataSourceResult[0];
-                    if (callResult != 0 && callResult != 1 && callResult != 100)
+                    if (callResult != OdbcNativeMethods.SqlSuccess && callResult != OdbcNativeMethods.SqlSuccessWithInfo && callResult != OdbcNativeMethods.SqlNoData)
                     {
                         return dataSourceNames.AsReadOnly();
                     }
@@ -229,7 +227,7 @@ namespace AdHocQ
                 // checked.
                 if (environmentHandle != IntPtr.Zero)
                 {
-                    callResult = OdbcNativeMethods.OdbcSqlFreeHandle(1, environmentHandle);
+                    callResult = OdbcNativeMethods.OdbcSqlFreeHandle(OdbcNativeMethods.SqlHandleEnvironment, environmentHandle);
                 }
             }
         }

@@ -85,8 +85,7 @@ namespace AdHocQ
 
         public static short OdbcSqlFreeHandle(short handleType, IntPtr handle)
         {
-            short result = SQLFreeHandle(handleType, handle);
-            return result;
+            return SQLFreeHandle(handleType, handle);
         }
 
         /// <summary>
@@ -95,8 +94,7 @@ namespace AdHocQ
         /// </summary>
         public static short OdbcSqlSetEnvironmentAttribute(IntPtr environmentHandle, int attribute, IntPtr value, int stringLength)
         {
-            short result = SQLSetEnvAttr(environmentHandle, attribute, value, stringLength);
-            return result;
+            return SQLSetEnvAttr(environmentHandle, attribute, value, stringLength);
         }
 
         /// <summary>
