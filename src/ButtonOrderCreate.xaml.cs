@@ -1,12 +1,4 @@
-using System.CodeDom.Compiler;
-using System.ComponentModel.Design;
-using System.Diagnostics.CodeAnalysis;
-using System.Windows;
-using System.Windows.Automation;
 using System.Windows.Controls;
-using System.Windows.Ink;
-using System.Windows.Markup;
-using System.Windows.Media.Animation;
 
 namespace AdHocQ
 {

@@ -1,8 +1,4 @@
 using System;
-using System.Data.Common;
-using System.Windows;
-using System.Windows.Controls;
-using AdHocQ.ConditionNodeModel;
 
 namespace AdHocQ
 {
