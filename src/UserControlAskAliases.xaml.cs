@@ -81,8 +81,8 @@ namespace AdHocQ {
           startDel.EndInvoke(asyncResult);
         }
       };
-      AdHocQ.GetColumnTypes.DelegatedColumnTypes c = new GetColumnTypes.DelegatedColumnTypes(Dispatcher, finishDel, TheConnection);
-      myStartDel = startDel = c.Start;
+      AdHocQ.GetColumnTypes.DelegatedColumnTypes delColumnTypes = new GetColumnTypes.DelegatedColumnTypes(Dispatcher, finishDel, TheConnection);
+      myStartDel = startDel = delColumnTypes.Start;
       // The delegate and its IAsyncResult are kept so FinishColumnTypes can call EndInvoke on the
       // same pair.
       myAsyncResult = asyncResult = myStartDel.BeginInvoke(TheQuery.TheSelectedTables, null, null);
@@ -210,16 +210,16 @@ namespace AdHocQ {
     /// </summary>
     private Dictionary<QualifiedColumn, string> FullAliases() {
       Dictionary<QualifiedColumn, string> result = new Dictionary<QualifiedColumn, string>();
-      foreach (ColumnAliasTuple cat in myAliasItemsSource) {
-        string a;
-        if (string.IsNullOrEmpty(cat.Alias)) {
-          a = cat.Column.ToString();
+      foreach (ColumnAliasTuple tuple in myAliasItemsSource) {
+        string alias;
+        if (string.IsNullOrEmpty(tuple.Alias)) {
+          alias = tuple.Column.ToString();
         }
         else {
-          a = cat.Alias;
+          alias = tuple.Alias;
         }
         // Dictionary.Add throws if the same column appears in two rows.
-        result.Add(cat.Column, a);
+        result.Add(tuple.Column, alias);
       }
       return result;
     }

@@ -220,9 +220,7 @@ namespace AdHocQ
         private void
             Reload (NavigationPage page)
         {
-            NavigationPage p = page;
-
-            switch ( p ) {
+            switch ( page ) {
             case NavigationPage.AskConnection:
                 ControlAskConnection.Reload ();
                 break;
